@@ -2452,13 +2452,13 @@ namespace DormeVex
                 cData.m_Param.ReadDeviceData(openFileDialog.FileName, false, false);
                 int result = 0;
                 cData.m_Param.GetPasswordData(cData.KonfigEntries, cData.ProjectEntries);
-                    string[] tmp = openFileDialog.FileName.Split(new Char[] { '\\' });
+                    string[] tmp = openFileDialog.FileName.Split(new Char[] { Path.DirectorySeparatorChar });
                     openFileDialog.InitialDirectory = "";
                     // The folder of the imported file, rebuilt with a trailing backslash, becomes
                     // the start folder for both dialogs.
                     for (int i = 0; i < tmp.Length - 1; i++)
                     {
-                        openFileDialog.InitialDirectory = openFileDialog.InitialDirectory + tmp[i] + "\\";
+                        openFileDialog.InitialDirectory = openFileDialog.InitialDirectory + tmp[i] + Path.DirectorySeparatorChar;
                     }
                     saveFileDialog.InitialDirectory = openFileDialog.InitialDirectory;
                     openFileDialog.FileName = "";

@@ -44,7 +44,7 @@ namespace DormeVex.Controls
                 // Eintrag zuweisen
                 this.fd = value;
                 // einzelne DEF-Datei-Informationen zusammen stellen
-                this.fileInfoDEF = new System.IO.FileInfo(Application.StartupPath + "\\" + fd.fileName);
+                this.fileInfoDEF = new System.IO.FileInfo(System.IO.Path.Combine(Application.StartupPath, fd.fileName));
                 // With an existing DEF, typeName is the upper-cased base name; otherwise it is
                 // fileName unchanged.
                 if (this.fileInfoDEF.Exists == true)
@@ -71,18 +71,18 @@ namespace DormeVex.Controls
                 if (typeName == "DAC-4")
                 {
                     // For DAC-4 the text file is TRANSPAR.TXT, not DAC-4.TXT.
-                    this.fileInfoTXT = new System.IO.FileInfo(Application.StartupPath + "\\TRANSPAR.TXT");
+                    this.fileInfoTXT = new System.IO.FileInfo(System.IO.Path.Combine(Application.StartupPath, "TRANSPAR.TXT"));
                 }
                 else
                 {
                     // TRANSTEXT.TXT already carries its extension, so nothing is appended.
                     if (typeName == "TRANSTEXT.TXT")
                     {
-                        this.fileInfoTXT = new System.IO.FileInfo(Application.StartupPath + "\\" + typeName);
+                        this.fileInfoTXT = new System.IO.FileInfo(System.IO.Path.Combine(Application.StartupPath, typeName));
                     }
                     else
                     {   
-                        this.fileInfoTXT = new System.IO.FileInfo(Application.StartupPath + "\\" + typeName + ".TXT");
+                        this.fileInfoTXT = new System.IO.FileInfo(System.IO.Path.Combine(Application.StartupPath, typeName + ".TXT"));
                     }
                 }
 

@@ -343,8 +343,8 @@ namespace DormeVex.Data
                             // The exec path ends with '\', so the last split element is empty and
                             // [Length-2] is the innermost folder. Removing "\" plus that name
                             // yields the parent, e.g. "C:\Tool\bin\" gives "C:\Tool\".
-                            string[] strArray = cData.GetExecPath().Split(new Char[] { '\\' });
-                            string execFolder = cData.GetExecPath().Replace("\\" + strArray[strArray.Length - 2], "");
+                            string[] strArray = cData.GetExecPath().Split(new Char[] { Path.DirectorySeparatorChar });
+                            string execFolder = cData.GetExecPath().Replace(Path.DirectorySeparatorChar + strArray[strArray.Length - 2], "");
                             FileInfo fl1 = new FileInfo(execFolder + "german.lng");
                             FileInfo fl2 = new FileInfo(execFolder + "french.lng");
                             // german.lng wins over french.lng. If neither is found, language 0 is

@@ -26,9 +26,11 @@ namespace DormeVex.Data
         public FrmProduction dlgFrmProduction;
         public PlotterForm dlgPlotterForm;
         public CTranslation translationZENMEZO;
+        public CTranslation translationHCS { get { return translationZENMEZO; } }
         public CParam m_Param;
         public CParamList ParamList;
         public ZENMEZOAppl zenmezoAppl;
+        public ZENMEZOAppl hcsAppl { get { return zenmezoAppl; } }
         private int activeRowIndex;
         public MonitorThread threadMonitor;
         public ComManager Comm;
@@ -753,7 +755,7 @@ namespace DormeVex.Data
         // Get the path of this executable file
         public string GetExecPath()
         {
-            return Application.StartupPath + "\\";
+            return Application.StartupPath + Path.DirectorySeparatorChar;
         }
 
         public string[] MonitorItems()
@@ -1424,7 +1426,7 @@ namespace DormeVex.Data
         public void SetImportFileName()
         {
             string exeDirectory = Environment.CurrentDirectory;
-            FileName = exeDirectory + "\\Import.dat";
+            FileName = Path.Combine(exeDirectory, "Import.dat");
         }
 
         public void FillChannelMinMax()

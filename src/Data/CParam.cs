@@ -334,7 +334,7 @@ namespace DormeVex.Data
             {
                 // With no device files, further writes are blocked and the process ends with exit
                 // code 1.
-                DormeVex.ApplConfig.BlockWrite = true;
+                ApplConfig.BlockWrite = true;
                 string exe = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
                 string msg = "?";
                 try
@@ -403,7 +403,7 @@ namespace DormeVex.Data
 
                 foreach (string strFileName in files)
                 {
-                    s = strFileName.Replace(Application.StartupPath + @"\", "");
+                    s = Path.GetFileName(strFileName);
                     cData.filesFound = cData.filesFound + s + ";";
                     // Each call replaces cData.KonfigEntries and cData.ProjectEntries, so both are
                     // captured right after it.
@@ -512,7 +512,7 @@ namespace DormeVex.Data
             {
                 // Any read error blocks writing and reports the file being read, s, when it
                 // failed.
-                DormeVex.ApplConfig.BlockWrite = true;
+                ApplConfig.BlockWrite = true;
                 MessageBox.Show(cData.GetExecPath() + " Fatal error. Can't read file: " + s + "\n\n" + ex1.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
             }
@@ -543,7 +543,7 @@ namespace DormeVex.Data
         //-------------------------------------------------------------------------
         private void WriteProjectEntries()
         {
-            string strPath = cData.GetExecPath() + @"NewKonfig\";
+            string strPath = cData.GetExecPath() + "NewKonfig" + Path.DirectorySeparatorChar;
 
             StreamWriter writer = new StreamWriter(strPath + "Parameters.txt");
 
@@ -587,7 +587,7 @@ namespace DormeVex.Data
                 }
                 // '/' is not allowed in file names, so it becomes '_'.
                 target = target.Replace("/", "_");
-                string strPath = cData.GetExecPath() + @"NewKonfig\";
+                string strPath = cData.GetExecPath() + "NewKonfig" + Path.DirectorySeparatorChar;
                 if (!Directory.Exists(strPath))
                 {
                     Directory.CreateDirectory(strPath);
@@ -657,7 +657,7 @@ namespace DormeVex.Data
                         foreach (FileInfo file in files)
                         {
                             //Edit-Version
-                            path = Application.StartupPath + @"\" + file.Name;
+                            path = Path.Combine(Application.StartupPath, file.Name);
                             if (file.Name.Contains(tempStr2) ||
                                 file.Name.Contains(tempStr2.Replace("DAC-5", "")) ||
                                 file.Name.Contains(tempStr2.Replace("DMA-3", ""))) // löschen von DET-Dateien alt/neu-Version

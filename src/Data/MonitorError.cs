@@ -121,7 +121,7 @@ namespace DormeVex.Data
 			}
             string[] lba = lbMonitorError.Text.Split('#');
             string lbf = "";
-            if (lba.Length > 1) lbf = cData.GetExecPath() + "bmp\\" + lba[1];
+            if (lba.Length > 1) lbf = cData.GetExecPath() + "bmp" + System.IO.Path.DirectorySeparatorChar + lba[1];
             lbMonitorError.Text = lba[0];
             // A blank bitmap comes first, so a missing or unreadable picture file leaves an empty
             // box instead of the previous error's picture.

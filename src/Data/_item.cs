@@ -310,7 +310,7 @@ namespace DormeVex.Data
             {
                 // TranslationType defaults to the loaded file's name without folder or extension.
                 // "-" leaves it empty. Field 10 can override it further down.
-                string[] iniFileArr = cData.FileName.Split('\\');
+                string[] iniFileArr = cData.FileName.Split(System.IO.Path.DirectorySeparatorChar);
                 string fileName = iniFileArr[iniFileArr.Length-1];
                 string iniFileName = (fileName.Split('.'))[0];
                 if (iniFileName != "-")
@@ -810,7 +810,7 @@ namespace DormeVex.Data
                     if (retValue == true)
                     {
                          // 2.0.14:  default ini file should be available
-                        string dataPath = cData.GetExecPath() + @"Data\";
+                        string dataPath = cData.GetExecPath() + "Data" + System.IO.Path.DirectorySeparatorChar;
                         if (!System.IO.Directory.Exists(dataPath))
                         {
                             System.IO.Directory.CreateDirectory(dataPath);

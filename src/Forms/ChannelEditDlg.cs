@@ -432,8 +432,8 @@ namespace DormeVex.Forms {
 			// Each Y is rebuilt from the stored DeviceValue, not from the old Y. Repeated edits
 			// therefore never compound the scaling.
 			for(int i = 0; i < plotter.Channels[index].Points.Count; i++) {
-				float yDeviceValue = ((DormeVex.Forms.Graph.ZenmezoPoints)plotter.Channels[index].Points[i]).DeviceValue;
-				((DormeVex.Forms.Graph.ZenmezoPoints)plotter.Channels[index].Points[i]).Y =
+				float yDeviceValue = ((DormeVex.Forms.Graph.HcsPoints)plotter.Channels[index].Points[i]).DeviceValue;
+				((DormeVex.Forms.Graph.HcsPoints)plotter.Channels[index].Points[i]).Y =
 					plotter.Channels[index].DeviceToDisplayValue(yDeviceValue);
 			}
 		}

@@ -5,7 +5,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using DormeVex.Data;
-using DormeVex.Interface;
 using DormeVex.Print;
 
 namespace DormeVex.Forms

@@ -17,7 +17,7 @@ namespace DormeVex.Forms
 		private System.Windows.Forms.Label label1;
 		private System.ComponentModel.IContainer components = null;
 		private string aktVersion = Application.ProductVersion;
-		private string fileName = Application.StartupPath + "\\" + "Version.tmp";
+		private string fileName = Path.Combine(Application.StartupPath, "Version.tmp");
 		private System.Windows.Forms.CheckBox cBWarningShow;
 
 		public FormOpenWarning(CData _cData)

@@ -295,9 +295,9 @@ namespace DormeVex.Forms
 				foreach (char ch in port)
 				{
 					int index = Convert.ToInt32(ch);
-					// Only characters below code 80 are kept; for example "COM3" followed by a
+					// Only ASCII characters (below 0x80) are kept; for example "COM3" followed by a
 					// trailing non-ASCII byte becomes "COM3".
-					if (index < 80) { portname += ch.ToString(); }
+					if (index < 0x80) { portname += ch.ToString(); }
 				}
 				// Duplicates and ports hidden by an earlier scan are dropped; the hidden check is
 				// by upper case, since ApplyHide stores keys that way.

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 using DormeVex.Data;
-using DormeVex.Commands;
 using DormeVex.Forms.Graph;
 #endregion
 

@@ -89,7 +89,7 @@ namespace DormeVex.Forms
 			// Starts invisible; timer_Tick raises it during the fade-in.
 			Opacity = 0;
 
-			try { Icon = new Icon(Application.StartupPath + @"\App.ico"); }
+			try { Icon = new Icon(Path.Combine(Application.StartupPath, "App.ico")); }
 			catch (Exception) { }  // Ladefehler ist nicht fatal
 
 			// Throws if no logo file exists; the thread procedure catches that and the splash is

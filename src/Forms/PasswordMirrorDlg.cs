@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using HCSControl;
 using DormeVex.Data;
 
 namespace DormeVex.Forms

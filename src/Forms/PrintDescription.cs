@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using HCSControl;
 using DormeVex.Data;
 
 namespace DormeVex.Forms

@@ -24,7 +24,7 @@ namespace DormeVex.Forms
 			//
 			InitializeComponent();
             // Application icon
-            Icon icon = new Icon(Application.StartupPath + "\\App.ico");
+            Icon icon = new Icon(Path.Combine(Application.StartupPath, "App.ico"));
             Icon = icon;
 
             this.FormClosing +=new FormClosingEventHandler(OnFormClosing);

@@ -52,7 +52,7 @@ namespace DormeVex.Print
 
 				if (i == 2)
 				{
-					string[] tmp = cData.FileName.Split('\\');
+					string[] tmp = cData.FileName.Split(Path.DirectorySeparatorChar);
 					line = cData.translationHCS.TranslateText("Datei:").PadRight(15) + tmp[tmp.Length-1];
 					// 74 characters plus "..." keep the line at 77.
 					if (line.Length > 77)
@@ -63,11 +63,11 @@ namespace DormeVex.Print
 
 				if (i == 3)
 				{
-					string[] tmp = cData.FileName.Split('\\');
+					string[] tmp = cData.FileName.Split(Path.DirectorySeparatorChar);
 					string tmp2 = "";
 					for (int k = 0; k < tmp.Length - 1; k++)
 					{
-						tmp2 = tmp2 + tmp[k] + "\\";
+						tmp2 = tmp2 + tmp[k] + Path.DirectorySeparatorChar;
 					}
 					line = cData.translationHCS.TranslateText("Path").PadRight(15) + tmp2;
 					if (line.Length > 77)
