@@ -103,8 +103,8 @@ namespace DormeVex.Controls
                 string[] txts = System.IO.Directory.GetFiles(Application.StartupPath, "*.TXT");
 
                 System.IO.DirectoryInfo di =new System.IO.DirectoryInfo(Application.StartupPath);
-                System.IO.FileInfo[] defi = di.GetFiles("*.def");
-                System.IO.FileInfo[] txti = di.GetFiles("*.txt");
+                System.IO.FileInfo[] defi = di.GetFiles("*.DEF");
+                System.IO.FileInfo[] txti = di.GetFiles("*.TXT");
 
                 // neues Stringarray, um von 'txt' nach '.txt' reduzieren zu können
                 string[] help1 = new string[txti.Length];

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DormeVex;
+using DormeVex.Data;
+using Xunit;
+
+namespace DormeVex.Tests
+{
+    // Starts the real main window once, as Main does, on its own UI thread in the program folder
+    // (the test output folder, where the build copies the program files). Tests run their code on
+    // that thread through Ui(...), as the program's own handlers run.
+    public sealed class AppFixture : IDisposable
+    {
+        public ZENMEZOAppl Form;
+        public CData Data;
+        public readonly string ExeDir = Application.StartupPath;
+        private readonly Thread uiThread;
+
+        public AppFixture()
+        {
+            // The one-time "new version" warning is modal; a matching Version.tmp keeps it closed.
+            File.WriteAllText(Path.Combine(ExeDir, "Version.tmp"), Application.ProductVersion);
+            Exception error = null;
+            var ready = new ManualResetEvent(false);
+            uiThread = new Thread(() =>
+            {
+                try
+                {
+                    Form = new ZENMEZOAppl("");
+                    Data = (CData)typeof(ZENMEZOAppl).GetField("cData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+                    Form.Shown += (s, e) => ready.Set();
+                    Application.Run(Form);
+                }
+                catch (Exception ex) { error = ex; ready.Set(); }
+            });
+            uiThread.SetApartmentState(ApartmentState.STA);
+            uiThread.IsBackground = true;
+            uiThread.Start();
+            if (!ready.WaitOne(TimeSpan.FromMinutes(2)) || error != null)
+                throw new InvalidOperationException("The main window did not start", error);
+        }
+
+        public T Ui<T>(Func<T> f) { return (T)Form.Invoke(f); }
+        public void Ui(Action a) { Form.Invoke(a); }
+
+        // Invokes a private member of an object of the program (a handler as its control calls it).
+        public static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
+                .Invoke(target, args);
+        }
+
+        public void Dispose()
+        {
+            try { Ui(() => { Form.Dispose(); }); } catch (Exception) { }
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
