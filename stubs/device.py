@@ -115,10 +115,10 @@ class Device:
 
     # ---------- signals and status ----------
     def signal(self, pid, t):
-        """Normalised -1..1 signal of a monitor value."""
+        """Signal of a monitor value, 0..1 of its full scale."""
         n = int(pid)
         period = 2.0 + n % 5
-        return 0.7 * math.sin(2 * math.pi * t / period + n) + 0.2 * math.sin(2 * math.pi * t * 7 / period)
+        return 0.5 + 0.35 * math.sin(2 * math.pi * t / period + n) + 0.1 * math.sin(2 * math.pi * t * 7 / period)
 
     def monitor_raw(self, pid, t, stream):
         p = self.params.get(pid, {"fmt": "13", "max": "16383"})
@@ -130,8 +130,8 @@ class Device:
                 top = float(p["max"].replace(",", "."))
             except ValueError:
                 top = 1000.0
-            return "%04d" % int((s + 1) / 2 * top)
-        return "%04X" % (int(s * 8000) & 0xFFFF)
+            return "%04d" % int(s * top)
+        return "%04X" % int(s * 16383)
 
     def status(self, t):
         """Inputs, outputs and error number (computed from the time and the enable state)."""

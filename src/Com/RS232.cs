@@ -236,8 +236,10 @@ namespace DormeVex.Com
                             b = (byte)v;
                             if (cData.showTracer)
                             {
+                                // traced line by line: at the second character of a CR LF / LF CR pair
                                 traceRx.Append((char)v);
-                                if (v == '\n' || v == '\r')
+                                int n = traceRx.Length;
+                                if (n > 1 && (v == '\n' || v == '\r') && (traceRx[n - 2] == '\n' || traceRx[n - 2] == '\r'))
                                 {
                                     Trace(null);
                                 }

@@ -358,13 +358,11 @@ namespace DormeVex.Controls
 				this.nUDX[i].Location = new Point(468, 34 + i * 28);
 				this.nUDX[i].Size = new Size(68, 20);
 				this.nUDX[i].TabIndex = 2 * i;
-				this.nUDX[i].TextAlign = HorizontalAlignment.Right;
 				this.nUDY[i] = new NumericUpDown();
 				this.nUDY[i].Anchor = AnchorStyles.Top | AnchorStyles.Right;
 				this.nUDY[i].Location = new Point(542, 34 + i * 28);
 				this.nUDY[i].Size = new Size(68, 20);
 				this.nUDY[i].TabIndex = 2 * i + 1;
-				this.nUDY[i].TextAlign = HorizontalAlignment.Right;
 				this.Controls.Add(lbIndex);
 				this.Controls.Add(this.nUDX[i]);
 				this.Controls.Add(this.nUDY[i]);

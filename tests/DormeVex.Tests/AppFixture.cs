@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -45,6 +47,34 @@ namespace DormeVex.Tests
 
         public T Ui<T>(Func<T> f) { return (T)Form.Invoke(f); }
         public void Ui(Action a) { Form.Invoke(a); }
+
+        // Runs a call on the UI thread and answers each modal dialog it opens, in order, with the next
+        // answer (each gets the dialog's form), as a user would.
+        public void UiAnswering(Action action, params Action<Form>[] answers)
+        {
+            Ui(() =>
+            {
+                int next = 0;
+                var seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
+                var timer = new System.Windows.Forms.Timer { Interval = 150 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                        if (f.Visible && f.Modal && seen.Add(f) && next < answers.Length) answers[next++](f);
+                };
+                timer.Start();
+                try { action(); } finally { timer.Dispose(); }
+            });
+        }
+
+        public static Action<Form> Press(DialogResult result) { return f => f.DialogResult = result; }
+
+        public static object Field(object target, string name)
+        {
+            Type t = target.GetType();
+            while (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null) t = t.BaseType;
+            return t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
+        }
 
         // Invokes a private member of an object of the program (a handler as its control calls it).
         public static object Call(object target, string method, params object[] args)
