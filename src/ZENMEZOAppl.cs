@@ -259,10 +259,9 @@ namespace DormeVex
 				if (cData.dlgPlotterForm.Type != "" && cData.dlgPlotterForm.Version != "")
 				{
 					SelectFilterType(cData.dlgPlotterForm.Type);
-					cData.dlgPlotterForm.Version = "V " + cData.dlgPlotterForm.Version;
 					cBVersion.SelectedItem = cData.dlgPlotterForm.Version;
-					// If "V x.y" is not in the list, the last character is replaced by "*" as a
-					// fallback. Example: "V 1.23" becomes "V 1.2*".
+					// If the version is not in the list, the last character is replaced by "*" as a
+					// fallback. Example: "10,00a" becomes "10,00*".
 					if ((string)cBVersion.SelectedItem != cData.dlgPlotterForm.Version)
 					{
 						int t = cData.dlgPlotterForm.Version.Length;
@@ -3085,7 +3084,7 @@ namespace DormeVex
                 {
                     RTFViewer dlg = new RTFViewer();
                     dlg.SetTitle(Item.SubItems[1].Text);
-                    dlg.LoadFile(Item.ToolTipText.ToUpper());
+                    dlg.LoadFile(Item.ToolTipText);
                     dlg.Show();
                 }
             }

@@ -7,7 +7,7 @@ value tables (normal and mirror) come from the shipped device definition (src/Fi
 display values, status lamps and the oscilloscope come from its own signals; it keeps an error log,
 calibration results and what a firmware update sent it. App activation (@activ) is always refused.
 
-Usage: device.py --port <its pty end> [--def <DEF file>] [--type T --version V] [--app N] [--trace]
+Usage: device.py --port <its pty end> [--def <DEF file>] [--type T --version V --serial S] [--app N] [--trace]
 (--type/--version present an identity that is not in the definition, for "new device found").
 """
 import argparse
@@ -61,7 +61,7 @@ class Device:
         k = konfigs[args.konfig] + [""] * 14
         self.type = args.type or (k[8].split(",")[0].strip() or k[1].strip())
         self.version = (args.version or k[4].strip()).replace("*", "a")
-        serial = k[3].strip()
+        serial = args.serial or k[3].strip()
         self.serial = serial if serial.isdigit() else "1000"
         self.oszimode = int(k[2].strip() or "2")
         self.leds = (k[6].strip() + "-" * 16)[:16]
@@ -124,14 +124,13 @@ class Device:
         p = self.params.get(pid, {"fmt": "13", "max": "16383"})
         s = self.signal(pid, t)
         fmt = int(p["fmt"]) if p["fmt"].isdigit() else 13
-        decimal = fmt >= 40 or fmt in ((17, 21) if stream else (17, 18, 19, 21))
-        if decimal:
-            try:
-                top = float(p["max"].replace(",", "."))
-            except ValueError:
-                top = 1000.0
+        try:
+            top = float(p["max"].replace(",", "."))
+        except ValueError:
+            top = 10.0
+        if fmt >= 40 or fmt in ((17, 21) if stream else (17, 18, 19, 21)):
             return "%04d" % int(s * top)
-        return "%04X" % int(s * 16383)
+        return "%04X" % int(s * min(top, 10.0) / 10.0 * 16383)          # 3FFF = 10.0
 
     def status(self, t):
         """Inputs, outputs and error number (computed from the time and the enable state)."""
@@ -145,7 +144,7 @@ class Device:
         err = 0
         cycle = int(t // 45)
         if t % 45 >= 40 and not self.released:          # now and then a fault, 5 s long
-            err = 1 + cycle % 9
+            err = 1 + cycle % 5
             outputs |= 0x02
             if self.err_episode != cycle:
                 self.err_episode = cycle
@@ -210,8 +209,8 @@ class Device:
             out = ["g9999", "P<id>;NAME;COL;ROW;VALUE;MIRROR;FORMAT;MIN;MAX"]
             for pid, p in sorted(self.params.items(), key=lambda x: int(x[0])):
                 if p["fmt"].isdigit() and int(p["fmt"]) < 100:
-                    out.append(("P%s;%s;%s;%s;%s;%s;%s;%s;%s" % (pid, p["name"], p["col"], p["row"], self.values[pid],
-                                                                self.mirror[pid], p["fmt"], p["min"], p["max"]))[:79])
+                    out.append(("P%s;%s;%s;%s;%s;%s;%s;%s;%s" % (pid, p["name"], p["col"], p["row"], self.values[pid], self.mirror[pid],
+                                                                p["fmt"], raw_value(p["min"], p["fmt"]), raw_value(p["max"], p["fmt"])))[:79])
             return self.send(EOL.join(out) + EOL)
         if cmd == "g9988":
             return self.send(EOL.join(["g9988"] + self.errlog) + EOL)
@@ -286,9 +285,13 @@ class Device:
         if 0.2 <= target <= 9.8:
             if calib:
                 self.values[calib[(step - 1) % len(calib)]] = str(int(round(target * 1000)))
-            if step >= 4:
+            if step >= 4:                # the sets the calibration values belong to ("<CALIBOK id>&<bit>")
+                bits = 0
+                for i in calib:
+                    for bit in re.findall(r"&(\d+)", self.params[i]["controls"]):
+                        bits |= int(bit)
                 for i in caliok:
-                    self.values[i] = "1"
+                    self.values[i] = str(bits or 1)
             self.send("ok" + EOL, 1.8)
         elif -0.2 <= target <= 10.2:
             self.send("Abgleich: W%d" % step + EOL + "warn" + EOL, 1.8)
@@ -307,13 +310,14 @@ class Device:
         self.state = "info_key"
 
     def scope_line(self, head):
-        t = time.time() - self.scope["start"]
-        fill = " " if self.oszimode == 2 else ""
+        t, now = time.time() - self.scope["start"], time.time() - self.t0
+        fill = " " if self.oszimode == 2 else ""      # OsziMode 2: the program drops each value's last character
         vals = []
         for i in self.scope["ids"]:
-            v = "%04X" % self.status(time.time() - self.t0)[0] if i == "9998" else self.monitor_raw(i, t, True)
+            v = "%04X" % self.status(now)[0] if i == "9998" else self.monitor_raw(i, now, True)
             vals.append(v + fill)
-        return "%s;%X;%s;" % (head, int(t * 1000) & 0xFFFF, ";".join(vals))
+        # time stamp: 16-bit counter of 2.048 ms ticks (the program multiplies it by 2.048 to get ms)
+        return "%s;%X;%s;" % (head, int(t * 1000 / 2.048) & 0xFFFF, ";".join(vals))
 
     # ---------- firmware update (bootloader of the new protocol, CPU target) ----------
     def record(self, line):
@@ -419,6 +423,7 @@ def main():
     ap.add_argument("--konfig", type=int, default=0, help="konfig line of the definition to be")
     ap.add_argument("--type", help="present this type instead of the definition's")
     ap.add_argument("--version", help="present this version instead of the definition's, e.g. 9,99a")
+    ap.add_argument("--serial", help="present this serial number instead of the definition's")
     ap.add_argument("--app", type=int, default=3, help="app number the firmware reports in @info")
     ap.add_argument("--trace", action="store_true")
     args = ap.parse_args()

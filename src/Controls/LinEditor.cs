@@ -64,7 +64,9 @@ namespace DormeVex.Controls
 			CollectEntries();
 			if (entries.Count < 2 * POINTS)
 			{
-				// Without the nine X and nine Y parameters there is no curve to edit.
+				// Without the nine X and nine Y parameters there is no curve to edit, and OK
+				// writes nothing.
+				entries.Clear();
 				lbX.Text = "-";
 				lbY.Text = "-";
 				for (int i = 0; i < POINTS; i++)

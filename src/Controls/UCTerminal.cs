@@ -142,7 +142,10 @@ namespace DormeVex.Controls
                                 // Backspace takes back the last character of the current line.
                                 if (text.Length > 0 && text[text.Length - 1] != '\n') text.Length--;
                                 else if (text.Length == 0 && !paused && tbScreen.TextLength > 0 && !tbScreen.Text.EndsWith("\n"))
-                                    tbScreen.Text = tbScreen.Text.Substring(0, tbScreen.TextLength - 1);
+                                {
+                                    tbScreen.Select(tbScreen.TextLength - 1, 1);
+                                    tbScreen.SelectedText = "";
+                                }
                                 break;
                             default:
                                 text.Append((char)b);

@@ -143,7 +143,9 @@ namespace DormeVex.Forms
                     // a meta tag.
                     File.WriteAllText(path, html, new UTF8Encoding(true));
                 }
-                System.Diagnostics.Process.Start(path);
+                // Mono cannot shell-open a document; on Unix the desktop's opener does it.
+                if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\"");
+                else System.Diagnostics.Process.Start(path);
             }
             catch (Exception ex)
             {

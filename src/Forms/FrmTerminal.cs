@@ -85,6 +85,7 @@ namespace DormeVex.Forms
 		public void Translate()		
 		{
 			this.Text = cData.translationHCS.TranslateText(this.Text);
+			SetPauseText();
 		}
 		#region EventHandler
 		private void mIEditCommand_Click(object sender, System.EventArgs e)

@@ -55,7 +55,7 @@ namespace DormeVex.Tests
             Ui(() =>
             {
                 int next = 0;
-                var seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
+                var seen = new HashSet<Form>(Application.OpenForms.Cast<Form>().Where(f => f.Visible));
                 var timer = new System.Windows.Forms.Timer { Interval = 150 };
                 timer.Tick += (s, e) =>
                 {

@@ -180,5 +180,53 @@ namespace DormeVex.Tests
                 }
             });
         }
-    }
+    
+        [Fact]
+        public void UpdateParameterFileMapsTheOldVersionOntoTheNew()
+        {
+            string file = TempFile(".dat");
+            app.Ui(() => Data.m_Param.WriteData(file, Data.AktKonfig.selectedKonfig, Data.AktKonfig.selectedKonfig));
+            app.UiAnswering(() => AppFixture.Call(Form, "MI_UPDATE_PARAMETERFILE_DATA_Click", null, EventArgs.Empty),
+                ChooseFile("openFileDialog", file), AppFixture.Press(DialogResult.OK));
+            app.Ui(() =>
+            {
+                Assert.Equal("11,00a", Data.AktKonfig.Entrys[0].Version);
+                Assert.Equal("200", Value("C1.02"));
+                Assert.Equal("15.0", Value("C1.03"));
+                Assert.True(File.Exists(Data.FileName) && Data.FileName != file);
+            });
+        }
+
+        [Fact]
+        public void ImportDataTakesAProjectIntoTheChosenVersion()
+        {
+            string file = TempFile(".dat");
+            Edit("C1.02", TypeValue("432"));
+            app.Ui(() => { Data.m_Param.WriteData(file, Data.AktKonfig.selectedKonfig, Data.AktKonfig.selectedKonfig); Data.storeNecessary = false; });
+            File.Delete(Path.Combine(Environment.CurrentDirectory, "Import.dat"));
+            app.UiAnswering(() => AppFixture.Call(Form, "MI_IMPORT_DATA_Click", null, EventArgs.Empty),
+                f => { ((ComboBox)AppFixture.Field(f, "cBVersion")).SelectedIndex = 1; ((Button)AppFixture.Field(f, "btnOk")).PerformClick(); },
+                ChooseFile("openFileDialog", file));
+            app.Ui(() =>
+            {
+                Assert.Equal("11,00a", Form.cBVersion.Text);
+                Assert.Equal("432", Value("C1.02"));
+                Assert.True(File.Exists(Path.Combine(Environment.CurrentDirectory, "Import.dat")));
+            });
+        }
+
+        [Fact]
+        public void LegacySwitchShowsTheHiddenVersion()
+        {
+            app.Ui(() =>
+            {
+                Assert.True(Form.TB_LEGACY.Visible);
+                Assert.DoesNotContain("12,00a", Form.cBVersion.Items.Cast<object>().Select(o => o.ToString()));
+                Form.CB_LEGACY.Checked = true;
+                Assert.Contains("12,00a", Form.cBVersion.Items.Cast<object>().Select(o => o.ToString()));
+                Form.CB_LEGACY.Checked = false;
+                Assert.DoesNotContain("12,00a", Form.cBVersion.Items.Cast<object>().Select(o => o.ToString()));
+            });
+        }
+}
 }

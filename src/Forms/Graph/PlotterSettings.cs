@@ -449,8 +449,9 @@ namespace DormeVex.Forms.Graph
 		}
 
 		/// <summary>
-		/// Appends a copy of an analog axis (with its unzoomed limits). Returns the new index, or
-		/// -1 when nothing was created.
+		/// Adds a copy of an analog axis (with its unzoomed limits) after the analog axes, before
+		/// the digital axis, which moves up one place. Returns the new index, or -1 when nothing
+		/// was created.
 		/// </summary>
 		public int DuplicateAxis(int index)
 		{
@@ -459,14 +460,22 @@ namespace DormeVex.Forms.Graph
 			{
 				return -1;
 			}
-			YAxisItem source = axes[index];
-			YAxisItem copy = NewAxis(this.cData.yAxisString(axes.Length),
-				source.zoomVirgin ? source.min : source.minBeforeZoom, source.zoomVirgin ? source.max : source.maxBeforeZoom,
-				source.unit, source.visible, source.decimals);
 			List<YAxisItem> list = new List<YAxisItem>(axes);
-			list.Add(copy);
+			int position = list.FindIndex(a => a.AxisName == Constants.DigitalAxisName);
+			if (position < 0) position = list.Count;
+			YAxisItem source = axes[index];
+			list.Insert(position, NewAxis(this.cData.yAxisString(position),
+				source.zoomVirgin ? source.min : source.minBeforeZoom, source.zoomVirgin ? source.max : source.maxBeforeZoom,
+				source.unit, source.visible, source.decimals));
 			this.cData.axisItems = list.ToArray();
-			return list.Count - 1;
+			if (this.cData.ChannelItems != null)
+			{
+				foreach (ChannelItem item in this.cData.ChannelItems)
+				{
+					if (item.yAxis >= position) item.yAxis++;
+				}
+			}
+			return position;
 		}
 
 		/// <summary>
