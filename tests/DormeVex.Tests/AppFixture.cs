@@ -34,6 +34,24 @@ namespace DormeVex.Tests
                     Form = new ZENMEZOAppl("");
                     Data = (CData)typeof(ZENMEZOAppl).GetField("cData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
                     Form.Shown += (s, e) => ready.Set();
+                    // A dialog that no test answers would hang the run: after 20 s it is closed.
+                    var since = new Dictionary<Form, DateTime>();
+                    var watchdog = new System.Windows.Forms.Timer { Interval = 1000 };
+                    watchdog.Tick += (s, e) =>
+                    {
+                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                        {
+                            if (!since.ContainsKey(f)) since[f] = DateTime.Now;
+                            else if (DateTime.Now - since[f] > TimeSpan.FromSeconds(20))
+                            {
+                                Console.WriteLine("Unanswered dialog closed: " + f.Text + " " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
+                                since.Remove(f);
+                                f.DialogResult = DialogResult.Cancel;
+                            }
+                        }
+                        foreach (Form f in since.Keys.Where(f => !f.Visible).ToList()) since.Remove(f);
+                    };
+                    watchdog.Start();
                     Application.Run(Form);
                 }
                 catch (Exception ex) { error = ex; ready.Set(); }
