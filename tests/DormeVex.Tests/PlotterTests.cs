@@ -259,5 +259,26 @@ namespace DormeVex.Tests
                 finally { app.Form.DigitalDisplayHide(); }
             });
         }
-    }
+    
+        [Fact]
+        public void OszOnTheCommandLineOpensThePlotterWithIt()
+        {
+            string osz = Path.Combine(Path.GetTempPath(), "plotter_cmdline.osz");
+            int k = 0;
+            app.Ui(() =>
+            {
+                Record(20);
+                k = Pf.plotter.ActiveChannelIndex;
+                AppFixture.Call(Pf, "WritePlotterFile", osz);
+                app.Data.m_Param.WriteData(Path.ChangeExtension(osz, ".dao"), app.Data.AktKonfig.selectedKonfig, app.Data.AktKonfig.selectedKonfig);
+                using (ZENMEZOAppl second = new ZENMEZOAppl(osz))
+                {
+                    CData data = (CData)AppFixture.Field(second, "cData");
+                    Assert.True(data.dlgPlotterForm.Visible);
+                    Assert.Equal(20, data.dlgPlotterForm.plotter.Channels[k].Points.Count);
+                    data.dlgPlotterForm.Hide();
+                }
+            });
+        }
+}
 }
