@@ -228,5 +228,19 @@ namespace DormeVex.Tests
                 Assert.DoesNotContain("12,00a", Form.cBVersion.Items.Cast<object>().Select(o => o.ToString()));
             });
         }
+
+        [Fact]
+        public void ShowHintOpensTheHintFileOfTheParameter()
+        {
+            app.Ui(() =>
+            {
+                Form.LVParameter.SelectedItems.Clear();
+                Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "C1.01").Selected = true;
+                AppFixture.Call(Form, "CMI_ShowHint_Click", null, EventArgs.Empty);
+                RTFViewer viewer = Application.OpenForms.OfType<RTFViewer>().Single();
+                Assert.Contains("command value", ((RichTextBox)AppFixture.Field(viewer, "rTfHint")).Text);
+                viewer.Close();
+            });
+        }
 }
 }
