@@ -633,7 +633,8 @@ namespace DormeVex.Data
                     alternativeSelection = Entrys[i].Version;
                     cData.hcsAppl.SelectFilterType(Entrys[i].device.Type);
                     zeroVersionSelection = true;
-                    cData.hcsAppl.cBVersion.SelectedItem = Entrys[i].Version;
+                    // On Mono a version missing from the list (e.g. "10,00*") would clear the selection.
+                    if (cData.hcsAppl.cBVersion.Items.Contains(Entrys[i].Version)) cData.hcsAppl.cBVersion.SelectedItem = Entrys[i].Version;
                     hidden = false;
                     return true;
                 }
@@ -648,7 +649,8 @@ namespace DormeVex.Data
                     alternativeSelection = Entrys[i].Version;
                     cData.hcsAppl.SelectFilterType(Entrys[i].device.Type);
                     zeroVersionSelection = true;
-                    cData.hcsAppl.cBVersion.SelectedItem = Entrys[i].Version;
+                    // On Mono a version missing from the list (e.g. "10,00*") would clear the selection.
+                    if (cData.hcsAppl.cBVersion.Items.Contains(Entrys[i].Version)) cData.hcsAppl.cBVersion.SelectedItem = Entrys[i].Version;
                     hidden = false;
                     validKonfigEntry = true;
                     break;

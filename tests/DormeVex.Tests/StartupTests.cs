@@ -10,13 +10,19 @@ namespace DormeVex.Tests
 {
     // The offline jobs of the main window: start, File menu, editing, history, language.
     [Collection("App")]
-    public class StartupTests
+    public class StartupTests : IDisposable
     {
         private readonly AppFixture app;
         public StartupTests(AppFixture app)
         {
             this.app = app;
-            app.UiAnswering(() => { app.Data.storeNecessary = false; app.Form.MI_New_Click(null, null); });
+            Dispose();
+        }
+
+        // Each test starts from, and leaves, a new dataset of the first version.
+        public void Dispose()
+        {
+            app.UiAnswering(() => { Data.storeNecessary = false; Data.ProjectSettings.projectSelection = 0; Form.MI_New_Click(null, null); });
         }
 
         private ZENMEZOAppl Form { get { return app.Form; } }

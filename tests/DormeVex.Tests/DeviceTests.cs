@@ -1,0 +1,354 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using DormeVex.Data;
+using DormeVex.Forms;
+using Xunit;
+
+namespace DormeVex.Tests
+{
+    // The device jobs against the device stand-in (stubs/device.py), which each test starts on a socat
+    // pty pair. The test run must have stubs/ptyline.so in LD_PRELOAD (run-tests.sh sets it), so that
+    // SerialPort opens the pty.
+    [Collection("App")]
+    public class DeviceTests : IDisposable
+    {
+        private static readonly string Tty = "/dev/ttyUSB3" + Process.GetCurrentProcess().Id;
+        private readonly AppFixture app;
+        private Process link, device;
+        private string oldPort;
+
+        public DeviceTests(AppFixture app)
+        {
+            this.app = app;
+            // a new dataset of the first shipped version, the one the stand-in presents
+            app.UiAnswering(() =>
+            {
+                app.Data.storeNecessary = false;
+                app.Data.ProjectSettings.projectSelection = 0;
+                app.Form.MI_New_Click(null, null);
+                app.Data.LevelReached = 0;
+            });
+        }
+
+        private ZENMEZOAppl Form { get { return app.Form; } }
+        private CData Data { get { return app.Data; } }
+
+        private void StartDevice(string options = "--app 0")
+        {
+            Assert.Contains("ptyline", Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "");
+            string stubs = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(stubs, "stubs", "device.py"))) stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+            string end = Tty.Replace("/dev/", Path.GetTempPath() + "device-");
+            link = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Tty + " pty,raw,echo=0,link=" + end) { UseShellExecute = false });
+            for (int i = 0; i < 50 && !(File.Exists(end) && File.Exists(Tty)); i++) Thread.Sleep(100);
+            device = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --def \"{2}\" {3}",
+                Path.Combine(stubs, "stubs", "device.py"), end, Path.Combine(app.ExeDir, "DMA-3.DEF"), options)) { UseShellExecute = false });
+            Thread.Sleep(700);
+            app.Ui(() => { oldPort = Data.ComPort; Data.ComPort = Tty; });
+        }
+
+        public void Dispose()
+        {
+            foreach (Process p in new[] { device, link })
+                if (p != null) { try { p.Kill(); p.WaitForExit(); } catch (Exception) { } }
+            File.Delete(Tty);   // socat, killed, leaves its link
+            if (oldPort != null) app.Ui(() => Data.ComPort = oldPort);
+        }
+
+        private string Value(string name) { return Data.AktPrjItems.First(p => p.Name == name && p.IsVisible()).Value; }
+        private void SetValue(string name, string value) { app.Ui(() => Data.AktPrjItems.First(p => p.Name == name && p.IsVisible()).Value = value); }
+        private bool Listed(string name) { return Form.LVParameter.Items.Cast<ListViewItem>().Any(i => i.SubItems[1].Text == name); }
+
+        private void Call(string handler) { AppFixture.Call(Form, handler, null, EventArgs.Empty); }
+
+        private static T Get<T>(object o, string field) { return (T)AppFixture.Field(o, field); }
+
+        // the open modal dialog (a message box) is answered
+        private void Answer(DialogResult result)
+        {
+            app.Ui(() => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList()) f.DialogResult = result; });
+        }
+
+        // the text of a message box (a field of Mono's message box form)
+        private static string MessageText(Form box)
+        {
+            return string.Join(" ", box.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(box) as string));
+        }
+
+        private static void Until(Func<bool> done, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end) Thread.Sleep(100);
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void UploadShowsTheDeviceValuesAndDownloadsComeBack()
+        {
+            StartDevice();
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            app.Ui(() => Assert.Equal("100", Value("C1.02")));
+            // one value edited and downloaded in the parameter editor, as the user does
+            app.UiAnswering(() =>
+            {
+                Form.LVParameter.SelectedItems.Clear();
+                Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "C1.02").Selected = true;
+                AppFixture.Call(Form, "lVParameter_DoubleClick", Form.LVParameter, EventArgs.Empty);
+            }, f => { Get<TextBox>(f, "tBValue").Text = "321"; Get<Button>(f, "btnDownload").PerformClick(); Get<Button>(f, "btnOk").PerformClick(); });
+            SetValue("C1.02", "999");
+            SetValue("C1.03", "12.5");
+            app.UiAnswering(() => Call("MI_Download_Click"), AppFixture.Press(DialogResult.Yes));
+            SetValue("C1.03", "1.0");
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            // Download all sent the edited C1.02 as well
+            app.Ui(() => { Assert.Equal("999", Value("C1.02")); Assert.Equal("12.5", Value("C1.03")); });
+        }
+
+        [Fact]
+        public void MirrorDownloadAsksThePasswordOnceAndUsesTheMirrorValues()
+        {
+            StartDevice();
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            SetValue("C1.02", "444");
+            Action<Form> password = f => { Get<TextBox>(f, "tBPassword").Text = "mirror"; Get<Button>(f, "btnOk").PerformClick(); };
+            app.UiAnswering(() => Call("MI_DownloadMirror_Click"), password, AppFixture.Press(DialogResult.Yes));
+            app.UiAnswering(() => Call("MI_DownloadMirror_Click"), AppFixture.Press(DialogResult.Yes));
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            app.Ui(() => Assert.Equal("100", Value("C1.02")));
+            app.UiAnswering(() => Call("MI_UploadMirror_Click"));
+            app.Ui(() => Assert.Equal("444", Value("C1.02")));
+        }
+
+        [Fact]
+        public void ProductionFormDownloadsParametersAndMirror()
+        {
+            StartDevice();
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            SetValue("C1.02", "555");
+            // the form the Download button opens in production mode
+            FrmProduction form = app.Ui(() => new FrmProduction(Data));
+            try
+            {
+                app.Ui(() => { form.Show(); Get<CheckBox>(form, "cBParameter").Checked = true; Get<CheckBox>(form, "cBMirror").Checked = true; });
+                app.UiAnswering(() => Get<Button>(form, "btnDownload").PerformClick(), AppFixture.Press(DialogResult.Yes), AppFixture.Press(DialogResult.Yes));
+                app.Ui(() => Assert.StartsWith("Laden erfolgreich", Get<Label>(form, "lBStatus").Text));
+            }
+            finally { app.Ui(() => form.Dispose()); }
+            SetValue("C1.02", "1");
+            app.UiAnswering(() => Call("MI_UploadMirror_Click"));
+            app.Ui(() => Assert.Equal("555", Value("C1.02")));
+        }
+
+        [Fact]
+        public void PasswordRaisesTheLevelOnlyWhenItMatchesTheDevice()
+        {
+            StartDevice();
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            Action<string> enter = pw => app.UiAnswering(() => Call("MI_PASSWORD_Click"),
+                f => { Get<TextBox>(f, "tBPassword").Text = pw; Get<Button>(f, "btnSend").PerformClick(); });
+            enter("4711");
+            app.Ui(() => { Assert.Equal(0, Data.LevelReached); Assert.False(Listed("R1.05")); });
+            enter("1111");
+            app.Ui(() => { Assert.Equal(1, Data.LevelReached); Assert.True(Listed("R1.05")); });
+        }
+
+        [Fact]
+        public void UnknownDeviceIsOfferedAsNewAndLoadsItsList()
+        {
+            StartDevice("--app 0 --version 12,34a");
+            string type = null;
+            try
+            {
+                app.UiAnswering(() => Call("MI_Upload_Click"), AppFixture.Press(DialogResult.Yes));
+                app.Ui(() =>
+                {
+                    type = Form.cBFilter.Text;
+                    Assert.EndsWith("-1234a", type);
+                    Assert.Contains(Data.ParamEntries.Entry, e => e.ParName == "C1.02" && e.Value == "100");
+                });
+                Assert.True(File.Exists(Path.Combine(app.ExeDir, type + ".DET")));
+            }
+            finally
+            {
+                File.Delete(Path.Combine(app.ExeDir, type + ".DET"));
+                File.Delete(Path.Combine(app.ExeDir, "Data", type + ".dat"));
+                // the new entry's selection would outlast File > New (an index beyond the shipped konfigs)
+                app.Ui(() => Data.ProjectSettings.projectSelection = 0);
+            }
+        }
+
+        [Fact]
+        public void InterfaceSearchFindsTheDevice()
+        {
+            StartDevice();
+            string found = null;
+            app.UiAnswering(() => Call("MI_Interface_Click"), f =>
+            {
+                Button all = Get<Button>(f, "btnSearchAll");
+                DateTime end = DateTime.Now.AddSeconds(20);
+                for (int round = 0; round < 2; round++)
+                {
+                    // the search that opening starts ends first, then "Search all ports"
+                    while ((!all.Enabled || round == 1 && Get<Label>(f, "lbStatus").Text.IndexOf("found") < 0) && DateTime.Now < end)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(50);
+                    }
+                    if (round == 0) all.PerformClick();
+                }
+                found = string.Join("|", Get<ComboBox>(f, "cbPort").Items.Cast<object>().Select(o => o.ToString()));
+                f.DialogResult = DialogResult.Cancel;
+            });
+            Assert.True(found.Split('|').Any(e => e.StartsWith(Tty + " – ") && e.EndsWith("V10.00a")), found);
+        }
+
+        [Fact]
+        public void TracerWritesTheTrafficWithTimeStamps()
+        {
+            StartDevice();
+            TextWriter old = Console.Out;
+            StringWriter trace = new StringWriter();
+            try
+            {
+                Console.SetOut(trace);
+                app.Ui(() => { Data.showTracer = true; Assert.True(Data.Comm.InitComm()); Data.Comm.ExitComm(); });
+            }
+            finally { app.Ui(() => Data.showTracer = false); Console.SetOut(old); }
+            Assert.Matches(@"\d\d:\d\d:\d\d\.\d{3} RS232 tx @pcon\\r", trace.ToString());
+            Assert.Matches(@"RS232 rx @id>DMA-3>", trace.ToString());
+        }
+
+        [Fact]
+        public void EpcErrorListShowsTheDeviceLogAndDeleteEmptiesIt()
+        {
+            StartDevice();
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            app.UiAnswering(() => Call("MI_PASSWORD_Click"),
+                f => { Get<TextBox>(f, "tBPassword").Text = "2222"; Get<Button>(f, "btnSend").PerformClick(); });
+            int before = -1, after = -1;
+            string version = null;
+            app.UiAnswering(() => AppFixture.Call(Form, "StartEpcErrorDlg"), f =>
+            {
+                ListView list = Get<ListView>(f, "lVEpcError");
+                before = list.Items.Count;
+                version = string.Join("|", list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text));
+                Get<Button>(f, "btnDelete").PerformClick();
+                after = list.Items.Count;
+                f.DialogResult = DialogResult.Cancel;
+            });
+            Assert.True(before >= 2);
+            Assert.Contains("V10.00", version);
+            Assert.Equal(0, after);
+        }
+
+        [Fact]
+        public void CalibrationRunsItsStepsAndTheValuesReadBack()
+        {
+            StartDevice();
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            CalibrateForm form = null;
+            app.Ui(() =>
+            {
+                Form.LVParameter.SelectedItems.Clear();
+                Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "C1.11").Selected = true;
+                form = new CalibrateForm(Data, Data.GetActiveRow());
+                form.GetRules();
+                Assert.True(form.CheckRules());
+                form.Show();
+            });
+            try
+            {
+                // swivel to the zero position (safety question), then the four steps
+                app.UiAnswering(() => AppFixture.Call(form, "SwStart", 2), AppFixture.Press(DialogResult.Yes));
+                for (int step = 1; step <= 4; step++)
+                {
+                    int s = step;
+                    app.UiAnswering(() => Get<Button>(form, "btnStep" + s).PerformClick(), AppFixture.Press(DialogResult.OK));
+                    if (s < 4) app.Ui(() => { Assert.True(Get<Label>(form, "lbCalibrated" + s).Visible); Assert.Equal("5.000", Get<Label>(form, "lb" + s + "_4").Text.Trim()); });
+                }
+                app.Ui(() => Assert.Equal("5000", Value("C1.12")));
+            }
+            finally { app.UiAnswering(() => form.Close()); }
+        }
+
+        [Fact]
+        public void FirmwareUpdateSendsTheFileAndTheDeviceReportsIt()
+        {
+            StartDevice();
+            string good = WriteFirmware(false), bad = WriteFirmware(true);
+            FrmFirmwareUpdate form = null;
+            try
+            {
+                app.Ui(() => { form = new FrmFirmwareUpdate(Data); form.Show(); });
+                Until(() => app.Ui(() => Get<bool>(form, "deviceKnown")), 15);
+                app.Ui(() =>
+                {
+                    form.LoadFile(bad);
+                    Assert.False(Get<Button>(form, "btnStart").Enabled);
+                    form.LoadFile(good);
+                    Assert.True(Get<Button>(form, "btnStart").Enabled);
+                });
+                app.UiAnswering(() => Get<Button>(form, "btnStart").PerformClick(), AppFixture.Press(DialogResult.Yes));
+                Until(() => form.UpdateSucceeded, 60);
+                Thread.Sleep(1000);
+                Answer(DialogResult.OK);
+                Thread.Sleep(2000);
+                app.Ui(() => AppFixture.Call(form, "StartQuery"));
+                Until(() => app.Ui(() => Get<Label>(form, "lbDevice").Text.Contains("10.01")), 15);
+                int records = File.ReadAllLines(good).Count(l => l != "");
+                app.Ui(() => Assert.Contains("Update: " + records + " records received", Get<TextBox>(form, "tbLog").Text));
+            }
+            finally
+            {
+                app.Ui(() => form.Close());
+                File.Delete(good);
+                File.Delete(bad);
+            }
+        }
+
+        // an S-record file for the DMA-2(A) firmware of the device, version 10.01, for USB
+        private static string WriteFirmware(bool wrongChecksum)
+        {
+            Func<int, uint, byte[], int, string> rec = (type, adr, data, alen) =>
+            {
+                byte[] body = BitConverter.GetBytes(adr).Take(alen).Reverse().Concat(data).ToArray();
+                int sum = body.Length + 1 + body.Sum(b => b);
+                return string.Format("S{0}{1:X2}{2}{3:X2}", type, body.Length + 1, BitConverter.ToString(body).Replace("-", ""), ~sum & 0xFF);
+            };
+            byte[] band = new byte[0x400];
+            Encoding.ASCII.GetBytes("DMA-2(A)").CopyTo(band, 0);
+            Encoding.ASCII.GetBytes("10.01").CopyTo(band, 0x100);
+            band[0x10F] = 2;
+            StringBuilder sb = new StringBuilder(rec(0, 0, Encoding.ASCII.GetBytes("DMA-2(A) test"), 2) + "\r\n");
+            for (int a = 0; a < 0x400; a += 32) sb.Append(rec(3, SRecordFile.ADR_DEVSTRING + (uint)a, band.Skip(a).Take(32).ToArray(), 4) + "\r\n");
+            for (int a = 0; a < 0x600; a += 32) sb.Append(rec(3, 0x08000000u + (uint)a, Enumerable.Range(a, 32).Select(x => (byte)x).ToArray(), 4) + "\r\n");
+            sb.Append(rec(7, 0x08000000u, new byte[0], 4) + "\r\n");
+            string text = sb.ToString();
+            if (wrongChecksum) text = text.Replace("S3250802010", "S3250802011");
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void AppActivationIsOfferedAndEveryCodeIsRefused()
+        {
+            // another unit (serial), whose inactive app the upload finds and offers to activate at once
+            StartDevice("--app 3 --serial 4711");
+            app.UiAnswering(() => { Call("MI_Upload_Click"); Application.DoEvents(); }, AppFixture.Press(DialogResult.Cancel));
+            app.Ui(() => Assert.True(Form.MI_AppActivate.Available));
+            string message = null;
+            app.UiAnswering(() => Call("MI_AppActivate_Click"),
+                f => { f.Controls.OfType<TextBox>().First().Text = "1822"; f.AcceptButton.PerformClick(); },
+                f => { message = MessageText(f); f.DialogResult = DialogResult.OK; });
+            Assert.Contains("did not confirm", message);
+            app.Ui(() => { Assert.True(Form.MI_AppActivate.Available); Assert.Equal("0", Data.AppActive); });
+        }
+    }
+}
