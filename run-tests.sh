@@ -3,7 +3,7 @@
 # .NET SDK and runs the tests with xunit's console runner under Mono and Xvfb.
 set -euo pipefail
 cd "$(dirname "$0")"
-need="mono-devel libgdiplus xvfb xauth socat gcc python3 cups printer-driver-cups-pdf poppler-utils"
+need="mono-devel libgdiplus xvfb xauth socat gcc libc6-dev python3 cups printer-driver-cups-pdf poppler-utils"
 missing=$(for p in $need; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
     apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q $missing
@@ -14,23 +14,35 @@ out=tests/DormeVex.Tests/bin/Debug/net48
 # The serial adapter's modem lines for the device stand-in's pty (see stubs/ptyline.c).
 gcc -shared -fPIC -o "$out/ptyline.so" stubs/ptyline.c -ldl
 cp "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/* "$out"/
-export HOME="$(mktemp -d)" MONO_IOMAP=all
+classes=$(sed -n 's/^ *public class \([A-Za-z]*Tests\)\b.*/\1/p' tests/DormeVex.Tests/*.cs)
+export MONO_IOMAP=all
 cd "$out"
-rm -f results.xml
-# The program leaves threads of its own running, so the runner may not exit by itself once it has
-# written its results: it is stopped then.
-setsid xvfb-run -a -s "-screen 0 1400x1000x24" env LD_PRELOAD="$PWD/ptyline.so" \
-    mono xunit.console.exe DormeVex.Tests.dll -noappdomain -parallel none -verbose -xml results.xml &
-runner=$!
-for i in $(seq 2400); do
-    { [ -s results.xml ] || ! kill -0 $runner 2>/dev/null; } && break
-    sleep 1
+rm -f results-*.xml
+# Each test class runs in a runner of its own, with a main window of its own. The program leaves
+# threads of its own running, so a runner may not exit by itself once it has written its results:
+# it is stopped then.
+for class in $classes; do
+    # a home of its own: a runner stopped while it writes its settings cannot spoil the next one's
+    export HOME="$(mktemp -d)"
+    setsid xvfb-run -a -s "-screen 0 1400x1000x24" env LD_PRELOAD="$PWD/ptyline.so" mono xunit.console.exe \
+        DormeVex.Tests.dll -noappdomain -parallel none -verbose -class "DormeVex.Tests.$class" -xml "results-$class.xml" &
+    runner=$!
+    for i in $(seq 900); do
+        { [ -s "results-$class.xml" ] || ! kill -0 $runner 2>/dev/null; } && break
+        sleep 1
+    done
+    sleep 3
+    kill -- -$runner 2>/dev/null || true
 done
-sleep 5
-kill -- -$runner 2>/dev/null || true
-python3 - <<'PY'
-import sys, xml.etree.ElementTree as E
-a = E.parse('results.xml').getroot().find('assembly')
-print('tests:', a.get('passed'), 'passed,', int(a.get('failed')) + int(a.get('errors')), 'failed')
-sys.exit(0 if a.get('failed') == '0' and a.get('errors') == '0' and int(a.get('total')) > 0 else 1)
+python3 - $classes <<'PY'
+import sys, os, xml.etree.ElementTree as E
+passed = failed = 0
+for c in sys.argv[1:]:
+    f = 'results-%s.xml' % c
+    if not os.path.exists(f):
+        print('no results for', c); failed += 1; continue
+    a = E.parse(f).getroot().find('assembly')
+    passed += int(a.get('passed')); failed += int(a.get('failed')) + int(a.get('errors'))
+print('tests:', passed, 'passed,', failed, 'failed')
+sys.exit(0 if failed == 0 and passed > 0 else 1)
 PY
