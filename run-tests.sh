@@ -21,10 +21,17 @@ rm -f results-*.xml
 # Each test class runs in a runner of its own, with a main window of its own. The program leaves
 # threads of its own running, so a runner may not exit by itself once it has written its results:
 # it is stopped then.
+# One Xvfb display for the whole run.
+for disp in $(seq 90 130); do [ -e "/tmp/.X$disp-lock" ] || [ -e "/tmp/.X11-unix/X$disp" ] || break; done
+Xvfb ":$disp" -screen 0 1400x1000x24 -nolisten tcp >/dev/null 2>&1 &
+xvfb=$!
+trap 'kill $xvfb 2>/dev/null || true' EXIT
+export DISPLAY=":$disp"
+sleep 2
 for class in $classes; do
     # a home of its own: a runner stopped while it writes its settings cannot spoil the next one's
     export HOME="$(mktemp -d)"
-    setsid xvfb-run -a -s "-screen 0 1400x1000x24" env LD_PRELOAD="$PWD/ptyline.so" mono xunit.console.exe \
+    setsid env LD_PRELOAD="$PWD/ptyline.so" mono xunit.console.exe \
         DormeVex.Tests.dll -noappdomain -parallel none -verbose -class "DormeVex.Tests.$class" -xml "results-$class.xml" &
     runner=$!
     for i in $(seq 900); do
