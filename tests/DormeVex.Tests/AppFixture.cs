@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System.Reflection;
@@ -104,6 +105,34 @@ namespace DormeVex.Tests
         public void Dispose()
         {
             try { Ui(() => { Form.Dispose(); }); } catch (Exception) { }
+        }
+    }
+
+    // The device stand-in (stubs/device.py) on a socat pty pair whose program end is tty; the run needs
+    // stubs/ptyline.so in LD_PRELOAD so that SerialPort opens the pty.
+    public sealed class StandIn : IDisposable
+    {
+        private readonly string tty;
+        private readonly Process link, device;
+
+        public StandIn(AppFixture app, string tty, string options)
+        {
+            this.tty = tty;
+            string stubs = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(stubs, "stubs", "device.py"))) stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+            string end = tty.Replace("/dev/", Path.GetTempPath() + "device-");
+            link = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + tty + " pty,raw,echo=0,link=" + end) { UseShellExecute = false });
+            for (int i = 0; i < 50 && !(File.Exists(end) && File.Exists(tty)); i++) Thread.Sleep(100);
+            device = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --def \"{2}\" {3}",
+                Path.Combine(stubs, "stubs", "device.py"), end, Path.Combine(app.ExeDir, "DMA-3.DEF"), options)) { UseShellExecute = false });
+            Thread.Sleep(700);
+        }
+
+        public void Dispose()
+        {
+            foreach (Process p in new[] { device, link })
+                if (p != null) { try { p.Kill(); p.WaitForExit(); } catch (Exception) { } }
+            File.Delete(tty);   // socat, killed, leaves its link
         }
     }
 

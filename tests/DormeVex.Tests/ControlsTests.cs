@@ -19,29 +19,18 @@ namespace DormeVex.Tests
     {
         private static readonly string Tty = "/dev/ttyUSB4" + (Process.GetCurrentProcess().Id % 10);
         private readonly AppFixture app;
-        private Process link, device;
+        private StandIn standIn;
         public ControlsTests(AppFixture fixture) { app = fixture; }
 
-        // The device stand-in (stubs/device.py) on a socat pty pair; the run needs stubs/ptyline.so in
-        // LD_PRELOAD so that SerialPort opens the pty.
         private void StartDevice()
         {
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(stubs, "stubs", "device.py"))) stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
-            string end = Tty.Replace("/dev/", Path.GetTempPath() + "device-");
-            link = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Tty + " pty,raw,echo=0,link=" + end) { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(end) && File.Exists(Tty)); i++) Thread.Sleep(100);
-            device = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --def \"{2}\"",
-                Path.Combine(stubs, "stubs", "device.py"), end, Path.Combine(app.ExeDir, "DMA-3.DEF"))) { UseShellExecute = false });
-            Thread.Sleep(700);
+            standIn = new StandIn(app, Tty, "");
             app.Ui(() => app.Data.ComPort = Tty);
         }
 
         public void Dispose()
         {
-            foreach (Process p in new[] { device, link })
-                if (p != null) { try { p.Kill(); p.WaitForExit(); } catch (Exception) { } }
-            if (link != null) File.Delete(Tty);
+            if (standIn != null) standIn.Dispose();
         }
 
         // Lets the UI thread run (timers, the terminal's polling) until done() or the time is up.

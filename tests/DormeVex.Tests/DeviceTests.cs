@@ -19,7 +19,7 @@ namespace DormeVex.Tests
     {
         private static readonly string Tty = "/dev/ttyUSB3" + Process.GetCurrentProcess().Id;
         private readonly AppFixture app;
-        private Process link, device;
+        private StandIn standIn;
         private string oldPort;
 
         public DeviceTests(AppFixture app)
@@ -41,22 +41,13 @@ namespace DormeVex.Tests
         private void StartDevice(string options = "--app 0")
         {
             Assert.Contains("ptyline", Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "");
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(stubs, "stubs", "device.py"))) stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
-            string end = Tty.Replace("/dev/", Path.GetTempPath() + "device-");
-            link = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Tty + " pty,raw,echo=0,link=" + end) { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(end) && File.Exists(Tty)); i++) Thread.Sleep(100);
-            device = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --def \"{2}\" {3}",
-                Path.Combine(stubs, "stubs", "device.py"), end, Path.Combine(app.ExeDir, "DMA-3.DEF"), options)) { UseShellExecute = false });
-            Thread.Sleep(700);
+            standIn = new StandIn(app, Tty, options);
             app.Ui(() => { oldPort = Data.ComPort; Data.ComPort = Tty; });
         }
 
         public void Dispose()
         {
-            foreach (Process p in new[] { device, link })
-                if (p != null) { try { p.Kill(); p.WaitForExit(); } catch (Exception) { } }
-            File.Delete(Tty);   // socat, killed, leaves its link
+            if (standIn != null) standIn.Dispose(); else File.Delete(Tty);
             if (oldPort != null) app.Ui(() => Data.ComPort = oldPort);
         }
 
