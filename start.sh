@@ -8,7 +8,7 @@ dotnet build src -c Debug -v q -nologo >&2
 bash scripts/printer.sh || echo "no printer set up (cups missing?)"
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:20
-    pgrep -f "Xvfb :20" >/dev/null || { Xvfb :20 -screen 0 1400x1000x24 & sleep 1; }
+    pgrep -f "Xvfb :20" >/dev/null || { Xvfb :20 -screen 0 1920x1200x24 & sleep 1; }
 fi
 cd "$(dirname "$exe")"
 MONO_IOMAP=all exec ${PRELOAD:+env LD_PRELOAD="$PRELOAD"} mono DormeVex.exe "$@"

@@ -2180,6 +2180,7 @@ namespace DormeVex
             cData.FileName = "-";
             SetStatusBar();
 
+            cData.ProjectSettings.projectSelection = 0;
 			cData.AktKonfig = new NewKonfig(cData, cData.DefaultKonfig);
 			
             cData.AktKonfig.SetDefaultKonfigColumn();

@@ -2037,7 +2037,7 @@ namespace DormeVex.Com
 
             if (cData.NewOszi)
             {
-                ok = GetOsziValuesNew(out answer);
+                ok = GetOsziValuesNew(out answer, plotter.PlotRate);
             }
             else
             {
@@ -2291,8 +2291,8 @@ namespace DormeVex.Com
             get { lock (osziLock) { OsziFillLocked(); return osziLines.Count; } }
         }
 
-        // one oscilloscope data line per call, waits at most the port timeout
-        private bool GetOsziValuesNew(out string answer)
+        // one oscilloscope data line per call, waits at most the port timeout past the sample time
+        private bool GetOsziValuesNew(out string answer, int sampleTime)
         {
             bool ok = false;
             cData.Delayed = false; //you don't have to wait
@@ -2303,7 +2303,7 @@ namespace DormeVex.Com
             for (; ; )
             {
                 lock (osziLock) { OsziFillLocked(); if (osziLines.Count > 0) { answer = osziLines.Dequeue() + "\n"; ok = true; break; } }
-                if ((uint)(Environment.TickCount - start) >= cData.HCSCOM.UiTimeOut) break;
+                if ((uint)(Environment.TickCount - start) >= cData.HCSCOM.UiTimeOut + sampleTime) break;
                 Thread.Sleep(1);
             }
 

@@ -275,10 +275,7 @@ namespace DormeVex.Com
                         return 0;
                     }
                     n = port.Read(buffer, 0, n);
-                    if (cData.showTracer)
-                    {
-                        Trace("rx " + Escape(Encoding.GetEncoding(28591).GetString(buffer, 0, n)));
-                    }
+                    Trace("rx ", buffer, n);
                     return n;
                 }
                 catch (Exception)
@@ -301,10 +298,7 @@ namespace DormeVex.Com
             try
             {
                 port.Write(data, 0, count);
-                if (cData.showTracer)
-                {
-                    Trace("tx " + Escape(Encoding.GetEncoding(28591).GetString(data, 0, count)));
-                }
+                Trace("tx ", data, count);
                 if (cData.Delayed)
                 {
                     try
@@ -329,6 +323,11 @@ namespace DormeVex.Com
         }
 
         // TRACER: every string sent and received goes with a time stamp to standard output.
+        private void Trace(string direction, byte[] data, int count)
+        {
+            if (cData.showTracer) Trace(direction + Escape(Encoding.GetEncoding(28591).GetString(data, 0, count)));
+        }
+
         private void Trace(string text)
         {
             if (!cData.showTracer)

@@ -34,16 +34,15 @@ namespace DormeVex.Controls
 
         #region Properties
         /// <summary>
-        /// Lamp state 0 gray, 1 green, 2 yellow, 3 red; other values are clamped to that range.
+        /// Lamp state 0 gray, 1 green, 2 yellow, 3 red.
         /// </summary>
         public int SetImage
         {
             get { return this.image; }
             set
             {
-                int v = Math.Max(Constants.LEDGray, Math.Min(Constants.LEDRed, value));
-                if (v == this.image) return;
-                this.image = v;
+                if (value == this.image) return;
+                this.image = value;
                 this.Invalidate();
             }
         }
@@ -75,12 +74,6 @@ namespace DormeVex.Controls
         #endregion
 
         #region Overrides
-        protected override void OnFontChanged(EventArgs e)
-        {
-            base.OnFontChanged(e);
-            this.Invalidate();
-        }
-
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);

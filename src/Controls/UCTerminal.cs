@@ -19,14 +19,6 @@ namespace DormeVex.Controls
         private TextBox tbScreen;
         private Timer tTerminal;
         private bool paused = false;
-        /// <summary>
-        /// 0 = normal text, 1 = after ESC, 2 = inside an "ESC [" sequence.
-        /// </summary>
-        private int escapeState = 0;
-        /// <summary>
-        /// The screen keeps at most this many characters; older text is cut off at the front.
-        /// </summary>
-        private const int MaxTextLength = 60000;
         #endregion
 
         #region Constructor
@@ -95,82 +87,38 @@ namespace DormeVex.Controls
             }
             byte[] buffer = new byte[256];
             StringBuilder text = new StringBuilder();
-            bool clear = false;
             int n;
             do
             {
                 n = cData.HCSCOM.ReadAvailable(buffer);
                 for (int i = 0; i < n; i++)
                 {
-                    byte b = buffer[i];
-                    if (escapeState == 1)
+                    switch (buffer[i])
                     {
-                        // Only "ESC [" sequences carry parameters; any other escape is one byte long.
-                        escapeState = (b == 0x5B) ? 2 : 0;
-                    }
-                    else if (escapeState == 2)
-                    {
-                        // A letter ends the sequence. ESC[J clears the screen; ESC[H (home) and all
-                        // others are dropped.
-                        if (b >= 0x40 && b <= 0x7E)
-                        {
-                            escapeState = 0;
-                            if (b == 0x4A)
+                        // LF is dropped; CR ends the line.
+                        case 0x0A:
+                            break;
+                        case 0x0D:
+                            text.Append("\r\n");
+                            break;
+                        case 0x08:
+                            // Backspace takes back the last character of the current line.
+                            if (text.Length > 0 && text[text.Length - 1] != '\n') text.Length--;
+                            else if (text.Length == 0 && !paused && tbScreen.TextLength > 0 && !tbScreen.Text.EndsWith("\n"))
                             {
-                                clear = true;
-                                text.Length = 0;
+                                tbScreen.Select(tbScreen.TextLength - 1, 1);
+                                tbScreen.SelectedText = "";
                             }
-                        }
-                    }
-                    else
-                    {
-                        switch (b)
-                        {
-                            case 0x1B:
-                                escapeState = 1;
-                                break;
-                            // XON, BEL, SUB and LF are dropped; CR ends the line.
-                            case 0x11:
-                            case 0x07:
-                            case 0x1A:
-                            case 0x0A:
-                                break;
-                            case 0x0D:
-                                text.Append("\r\n");
-                                break;
-                            case 0x08:
-                                // Backspace takes back the last character of the current line.
-                                if (text.Length > 0 && text[text.Length - 1] != '\n') text.Length--;
-                                else if (text.Length == 0 && !paused && tbScreen.TextLength > 0 && !tbScreen.Text.EndsWith("\n"))
-                                {
-                                    tbScreen.Select(tbScreen.TextLength - 1, 1);
-                                    tbScreen.SelectedText = "";
-                                }
-                                break;
-                            default:
-                                text.Append((char)b);
-                                break;
-                        }
+                            break;
+                        default:
+                            text.Append((char)buffer[i]);
+                            break;
                     }
                 }
             } while (n == buffer.Length);
 
             if (paused) return;
-            if (clear) tbScreen.Clear();
-            if (text.Length > 0)
-            {
-                if (tbScreen.TextLength + text.Length > MaxTextLength)
-                {
-                    string all = tbScreen.Text + text.ToString();
-                    tbScreen.Text = all.Substring(all.Length - MaxTextLength / 2);
-                    tbScreen.SelectionStart = tbScreen.TextLength;
-                    tbScreen.ScrollToCaret();
-                }
-                else
-                {
-                    tbScreen.AppendText(text.ToString());
-                }
-            }
+            if (text.Length > 0) tbScreen.AppendText(text.ToString());
         }
 
         private void tbScreen_KeyPress(object sender, KeyPressEventArgs e)

@@ -75,10 +75,10 @@ namespace DormeVex.Controls
                 }
                 else
                 {
-                    // TRANSTEXT.TXT already carries its extension, so nothing is appended.
+                    // TRANSTEXT.TXT stands for the translation file the program reads, TransText.txt.
                     if (typeName == "TRANSTEXT.TXT")
                     {
-                        this.fileInfoTXT = new System.IO.FileInfo(System.IO.Path.Combine(Application.StartupPath, typeName));
+                        this.fileInfoTXT = new System.IO.FileInfo(System.IO.Path.Combine(Application.StartupPath, "TransText.txt"));
                     }
                     else
                     {   

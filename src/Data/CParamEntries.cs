@@ -383,9 +383,6 @@ namespace DormeVex.Data
                 Value = SplitList[4];    //ParValue
                 MirrorValue = SplitList[5]; //mirror of parvalue ("in mV/A")
                 Format = SplitList[6];     //format
-                // Only the standalone format converts the value at parse time; the built-in value
-                // stays raw until AddToProjectEntrys formats it.
-                Value = cData.FormatReceiveValue(Value, Format);
                 Min = SplitList[7];     //min value
                 Max = SplitList[8];     //max value
             }

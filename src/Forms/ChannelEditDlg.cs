@@ -423,6 +423,7 @@ namespace DormeVex.Forms {
 				RecalculateDisplayValues();
 				cData.dlgPlotterForm.plotterSettings.PlotterSettings_CheckedChanged(null, null);
 				// The form is hidden, not closed, so it stays alive after OK.
+				DialogResult = DialogResult.OK;
 				this.Hide();
 			}
 		}
@@ -590,6 +591,7 @@ namespace DormeVex.Forms {
 		}
 
 		private void btnCancel_Click(object sender, EventArgs e) {
+			DialogResult = DialogResult.Cancel;
 			this.Hide();
 		}
 	}

@@ -544,6 +544,7 @@ namespace DormeVex.Forms
 			cData.dlgPlotterForm.buttonStop.Enabled = state;
 			cData.dlgPlotterForm.buttonStart.Enabled = !state;
 
+			DialogResult = DialogResult.Cancel;
 			this.Hide();
 		}//void btnCancel_Click (object, EventArgs)
 
@@ -1012,11 +1013,11 @@ namespace DormeVex.Forms
 					// Enter only confirms.
 					tBValue_Leave(null, null);
 					btnDownload_Click(null, null);
-					btnOk_Click(null, null);
+					btnOk.PerformClick();
 				}
 				else
 				{
-			        btnOk_Click(null, null);
+			        btnOk.PerformClick();
 				}
 			}
 		}

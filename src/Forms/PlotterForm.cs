@@ -167,7 +167,7 @@ namespace DormeVex.Forms
 			plotter.ActiveMinValue = plotter.Channels[0].MinimumValue;
 			plotter.ActiveMaxValue = plotter.Channels[0].MaximumValue;
 
-            plotterTimer.AutoReset = true;
+            plotterTimer.AutoReset = false;
             plotterTimer.Enabled = false;
 
             SpeedUpDownMinimumtoDefault();
@@ -1038,10 +1038,10 @@ namespace DormeVex.Forms
             {
                 if (cData.NewOszi)
                 {
-                    // Removing the other handler first keeps exactly one Elapsed handler,
-                    // whichever path ran at the last start; removing an unattached handler does
-                    // nothing.
+                    // Removing both handlers first keeps exactly one Elapsed handler, whichever
+                    // path ran at the last start; removing an unattached handler does nothing.
                     plotterTimer.Elapsed -= new System.Timers.ElapsedEventHandler(plotterTimer_Elapsed);
+                    plotterTimer.Elapsed -= new System.Timers.ElapsedEventHandler(plotterTimer_Elapsed_New);
                     plotterTimer.Elapsed += new System.Timers.ElapsedEventHandler(plotterTimer_Elapsed_New);
                     // The newer path paces itself by draining pending readings, so the interval
                     // only sets the gap between cycles.
@@ -1051,6 +1051,7 @@ namespace DormeVex.Forms
                 else
                 {
                     plotterTimer.Elapsed -= new System.Timers.ElapsedEventHandler(plotterTimer_Elapsed_New);
+                    plotterTimer.Elapsed -= new System.Timers.ElapsedEventHandler(plotterTimer_Elapsed);
                     plotterTimer.Elapsed += new System.Timers.ElapsedEventHandler(plotterTimer_Elapsed);
                     plotterTimer.Interval = (double)speedUpDown.Value;
                     plotter.PlotRate = (int)speedUpDown.Value;
@@ -1074,6 +1075,7 @@ namespace DormeVex.Forms
                 cData.DownloadRequest = true;
                 cData.Delayed = true;
                 cData.Comm.StartOsziTimeNow = System.DateTime.Now; //Reset timestamp for first time readout
+                cData.startDate = System.DateTime.Now;
                 // Start Communication
                 if (cData.Simulate || 
                     ((InitComOszi()) &&
@@ -1177,7 +1179,9 @@ namespace DormeVex.Forms
 
         private void ResetAction()
         {
-            plotterTimer.Enabled = false;
+            // Close, unlike Enabled = false, also ends a timer whose last cycle switched it off: setting
+            // the interval at the start would otherwise raise one more Elapsed, a second cycle.
+            plotterTimer.Close();
             //Reset plotter so that every data point will be discarded			
             plotter.Reset();
         }

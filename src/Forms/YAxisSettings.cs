@@ -104,6 +104,7 @@ namespace DormeVex.Forms
 			// OK always keeps the entered maximum and moves the minimum if the range is too small.
 			GetData(true);
 			// Hidden rather than closed, so the caller still holds the form.
+			DialogResult = DialogResult.OK;
 			Hide();
 		}
 
@@ -113,6 +114,7 @@ namespace DormeVex.Forms
 		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
 			// Nothing is written to cData, so the stored axis settings stay as they were.
+			DialogResult = DialogResult.Cancel;
 			Hide();
 		}
 

@@ -33,7 +33,7 @@ namespace DormeVex.Tests
                 try
                 {
                     Form = new ZENMEZOAppl("");
-                    Data = (CData)typeof(ZENMEZOAppl).GetField("cData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+                    Data = Field<CData>(Form, "cData");
                     Form.Shown += (s, e) => ready.Set();
                     // A dialog that no test answers would hang the run: after 20 s it is closed.
                     var since = new Dictionary<Form, DateTime>();
@@ -86,13 +86,38 @@ namespace DormeVex.Tests
             });
         }
 
+        // Double-clicks a row of the parameter list, as the user does, and answers what it opens.
+        public void EditRow(string name, params Action<Form>[] answers)
+        {
+            UiAnswering(() =>
+            {
+                Form.LVParameter.SelectedItems.Clear();
+                Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == name).Selected = true;
+                Call(Form, "lVParameter_DoubleClick", Form.LVParameter, EventArgs.Empty);
+            }, answers);
+        }
+
+        // A new dataset of the first shipped version, without the question for unsaved changes.
+        public void NewDataset()
+        {
+            UiAnswering(() => { Data.storeNecessary = false; Form.MI_New_Click(null, null); });
+        }
+
+        // Waits until done() or the time is up; on the UI thread the UI runs meanwhile.
+        public bool Until(Func<bool> done, int ms)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); !done() && DateTime.Now < end; Thread.Sleep(20))
+                if (!Form.InvokeRequired) Application.DoEvents();
+            return done();
+        }
+
         public static Action<Form> Press(DialogResult result) { return f => f.DialogResult = result; }
 
-        public static object Field(object target, string name)
+        public static T Field<T>(object target, string name)
         {
             Type t = target.GetType();
             while (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null) t = t.BaseType;
-            return t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
+            return (T)t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
         }
 
         // Invokes a private member of an object of the program (a handler as its control calls it).
@@ -108,15 +133,19 @@ namespace DormeVex.Tests
         }
     }
 
-    // The device stand-in (stubs/device.py) on a socat pty pair whose program end is tty; the run needs
-    // stubs/ptyline.so in LD_PRELOAD so that SerialPort opens the pty.
+    // The device stand-in (stubs/device.py) on a socat pty pair whose program end is tty, which is the
+    // program's port until Dispose; the run needs stubs/ptyline.so in LD_PRELOAD so that SerialPort
+    // opens the pty.
     public sealed class StandIn : IDisposable
     {
-        private readonly string tty;
+        private readonly AppFixture app;
+        private readonly string tty, oldPort;
         private readonly Process link, device;
 
         public StandIn(AppFixture app, string tty, string options)
         {
+            Assert.Contains("ptyline", Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "");
+            this.app = app;
             this.tty = tty;
             string stubs = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(stubs, "stubs", "device.py"))) stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
@@ -126,10 +155,13 @@ namespace DormeVex.Tests
             device = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --def \"{2}\" {3}",
                 Path.Combine(stubs, "stubs", "device.py"), end, Path.Combine(app.ExeDir, "DMA-3.DEF"), options)) { UseShellExecute = false });
             Thread.Sleep(700);
+            oldPort = app.Ui(() => app.Data.ComPort);
+            app.Ui(() => app.Data.ComPort = tty);
         }
 
         public void Dispose()
         {
+            app.Ui(() => app.Data.ComPort = oldPort);
             foreach (Process p in new[] { device, link })
                 if (p != null) { try { p.Kill(); p.WaitForExit(); } catch (Exception) { } }
             File.Delete(tty);   // socat, killed, leaves its link

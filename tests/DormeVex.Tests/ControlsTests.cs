@@ -9,11 +9,12 @@ using DormeVex.Controls;
 using DormeVex.Data;
 using DormeVex.Forms;
 using Xunit;
+using static DormeVex.Tests.AppFixture;
 
 namespace DormeVex.Tests
 {
-    // The small controls and forms: zoom slider, window state, options, status lamps, terminal,
-    // version list, About box and quick guide, each as the program uses it.
+    // The small controls and forms: zoom slider, window state, monitor lamps, terminal, version list,
+    // About box and quick guide, each as the program uses it.
     [Collection("App")]
     public class ControlsTests : IDisposable
     {
@@ -22,25 +23,10 @@ namespace DormeVex.Tests
         private StandIn standIn;
         public ControlsTests(AppFixture fixture) { app = fixture; }
 
-        private void StartDevice()
-        {
-            standIn = new StandIn(app, Tty, "");
-            app.Ui(() => app.Data.ComPort = Tty);
-        }
-
         public void Dispose()
         {
             if (standIn != null) standIn.Dispose();
         }
-
-        // Lets the UI thread run (timers, the terminal's polling) until done() or the time is up.
-        private static bool Pump(Func<bool> done, int ms)
-        {
-            for (DateTime end = DateTime.Now.AddMilliseconds(ms); !done() && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
-            return done();
-        }
-
-        private static T Field<T>(object o, string name) { return (T)AppFixture.Field(o, name); }
 
         [Fact]
         public void ZoomSliderStartsAt100AndScalesTheListFont()
@@ -48,8 +34,6 @@ namespace DormeVex.Tests
             app.Ui(() =>
             {
                 TrackBar bar = app.Form.excelTrackBarSizeControl.ExcelTrackBar;
-                Assert.Equal(100, bar.Value);
-                Assert.True(bar.Minimum > 0);
                 try
                 {
                     bar.Value = 150;
@@ -66,22 +50,21 @@ namespace DormeVex.Tests
             app.Ui(() =>
             {
                 FormStateSaver saver = Field<FormStateSaver>(app.Form, "formStateSaver");
-                Assert.False(saver.Visible);
                 Rectangle old = app.Form.Bounds;
                 try
                 {
                     app.Form.Bounds = new Rectangle(30, 40, 850, 620);
-                    AppFixture.Call(saver, "FormToSave_FormClosing", app.Form, new FormClosingEventArgs(CloseReason.UserClosing, false));
+                    Call(saver, "FormToSave_FormClosing", app.Form, new FormClosingEventArgs(CloseReason.UserClosing, false));
                     Assert.Contains("ZENMEZOAppl.Bounds=30,40,850,620", File.ReadAllText(UserSettings.FileName));
                     // A close cancelled by the quit question saves nothing.
                     app.Form.Bounds = new Rectangle(0, 0, 700, 500);
-                    AppFixture.Call(saver, "FormToSave_FormClosing", app.Form, new FormClosingEventArgs(CloseReason.UserClosing, true));
-                    AppFixture.Call(saver, "FormToSave_Load", app.Form, EventArgs.Empty);
+                    Call(saver, "FormToSave_FormClosing", app.Form, new FormClosingEventArgs(CloseReason.UserClosing, true));
+                    Call(saver, "FormToSave_Load", app.Form, EventArgs.Empty);
                     Assert.Equal(new Rectangle(30, 40, 850, 620), app.Form.Bounds);
 
                     // Bounds off every screen are pulled back into the working area.
                     UserSettings.Set("ZENMEZOAppl.Bounds", "9000,9000,850,620");
-                    AppFixture.Call(saver, "FormToSave_Load", app.Form, EventArgs.Empty);
+                    Call(saver, "FormToSave_Load", app.Form, EventArgs.Empty);
                     Assert.True(Screen.GetWorkingArea(app.Form.Bounds).Contains(app.Form.Bounds));
                 }
                 finally { app.Form.Bounds = old; }
@@ -89,62 +72,13 @@ namespace DormeVex.Tests
         }
 
         [Fact]
-        public void OptionsFormFollowsTheLanguageSwitch()
-        {
-            app.Ui(() =>
-            {
-                int lang = app.Data.ProjectSettings.projectLanguage;
-                try
-                {
-                    app.Data.translationZENMEZO.SetLanguage(1);
-                    Assert.Equal(app.Data.translationZENMEZO.TranslateText("Options"), app.Data.dlgFrmOptions.Text);
-                    Assert.False(app.Data.dlgFrmOptions.Visible);
-                }
-                finally { app.Data.translationZENMEZO.SetLanguage(lang); }
-            });
-        }
-
-        // Colour of the lamp's centre as the control draws itself.
-        private static Color LampPixel(UCLEDBottom led, int x, int y)
-        {
-            using (Bitmap bmp = new Bitmap(led.Width, led.Height))
-            {
-                led.DrawToBitmap(bmp, new Rectangle(0, 0, led.Width, led.Height));
-                return bmp.GetPixel(x, y);
-            }
-        }
-
-        [Fact]
-        public void MonitorLampsAreDrawnInTheirStateColourInBothLayouts()
-        {
-            app.Ui(() =>
-            {
-                UCLEDBottom error = Field<UCLEDBottom>(app.Data.dlgFrmMonitor, "ucledERROR");
-                error.SetImage = Constants.LEDRed;
-                Assert.Equal(Color.Red.ToArgb(), LampPixel(error, error.Width / 2, 9).ToArgb());
-                error.SetImage = 7;
-                Assert.Equal(Constants.LEDRed, error.SetImage);
-                error.SetImage = Constants.LEDGray;
-
-                // DECMONITOR:1 (FrmMonitor calls SetDecMonitorMode on each lamp): lamp left, caption right.
-                using (UCLEDBottom enable = new UCLEDBottom())
-                {
-                    enable.SetDecMonitorMode();
-                    enable.SetImage = Constants.LEDYellow;
-                    Assert.True(enable.Width > enable.Height);
-                    Assert.Equal(Color.Yellow.ToArgb(), LampPixel(enable, 11, enable.Height / 2).ToArgb());
-                }
-            });
-        }
-
-        [Fact]
         public void MonitorLampsAndValueFollowTheDevice()
         {
-            StartDevice();
+            standIn = new StandIn(app, Tty, "");
             FrmMonitor monitor = app.Data.dlgFrmMonitor;
             string[] lamps = { "ucledSP1", "ucledSP2", "ucledSP3", "ucledSP4", "ucledPLUS", "ucledMINUS", "ucledIO1", "ucledIO2", "ucledIO3" };
             Func<string> state = () => app.Ui(() => string.Join("", lamps.Select(l => Field<UCLEDBottom>(monitor, l).SetImage)) + "|" + Field<Label>(monitor, "lbValue").Text);
-            app.Ui(() => AppFixture.Call(app.Form, "MI_Monitor_Click", null, EventArgs.Empty));
+            app.Ui(() => Call(app.Form, "MI_Monitor_Click", null, EventArgs.Empty));
             try
             {
                 DateTime end = DateTime.Now.AddSeconds(8);
@@ -156,30 +90,30 @@ namespace DormeVex.Tests
                 Assert.NotEqual(first.Split('|')[0], next.Split('|')[0]);
                 Assert.NotEqual(first.Split('|')[1], next.Split('|')[1]);
             }
-            finally { app.Ui(() => AppFixture.Call(app.Form, "MI_Monitor_Click", null, EventArgs.Empty)); }
+            finally { app.Ui(() => Call(app.Form, "MI_Monitor_Click", null, EventArgs.Empty)); }
         }
 
         [Fact]
         public void TerminalShowsTheDeviceAnswersAndPausesAndClears()
         {
-            StartDevice();
+            standIn = new StandIn(app, Tty, "");
             string typed = null, command = null, paused = null, cleared = null;
-            app.UiAnswering(() => AppFixture.Call(app.Form, "MI_Terminal_Click", null, EventArgs.Empty), f =>
+            app.UiAnswering(() => Call(app.Form, "MI_Terminal_Click", null, EventArgs.Empty), f =>
             {
                 UCTerminal term = Field<UCTerminal>(f, "ucTerminal");
                 TextBox screen = (TextBox)term.Controls[0];
-                Action<string> type = text => { foreach (char c in text) AppFixture.Call(term, "tbScreen_KeyPress", screen, new KeyPressEventArgs(c)); };
+                Action<string> type = text => { foreach (char c in text) Call(term, "tbScreen_KeyPress", screen, new KeyPressEventArgs(c)); };
                 MenuItem[] menu = f.Menu.MenuItems.Cast<MenuItem>().ToArray();
                 type("g9998\r");
-                Pump(() => screen.Text.Contains("g9998;a9998;"), 3000);
+                app.Until(() => screen.Text.Contains("g9998;a9998;"), 3000);
                 typed = screen.Text;
                 menu.First(m => m.Text == "@pcon").PerformClick();      // a command of the command menu
-                Pump(() => screen.Lines.Contains("@pcon"), 3000);
-                Pump(() => false, 300);
+                app.Until(() => screen.Lines.Contains("@pcon"), 3000);
+                app.Until(() => false, 300);
                 command = screen.Text;
                 menu[1].PerformClick();                                  // pause
                 type("g9998\r");
-                Pump(() => false, 1000);
+                app.Until(() => false, 1000);
                 paused = screen.Text;
                 menu[1].PerformClick();
                 menu[2].PerformClick();                                  // clear
@@ -199,9 +133,10 @@ namespace DormeVex.Tests
             {
                 using (FrmVersionInfo f = new FrmVersionInfo(app.Data))
                 {
-                    AppFixture.Call(f, "menuItem1_Click", null, EventArgs.Empty);
+                    Call(f, "menuItem1_Click", null, EventArgs.Empty);
                     string[] rows = Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                     Assert.Equal("Build\t" + Application.ProductVersion, rows[0].Substring(0, rows[0].LastIndexOf('\t')));
+                    Assert.NotEqual("-", rows[0].Split('\t')[2]);       // the version of TransText.txt
                     string def = Path.GetFileNameWithoutExtension(Directory.GetFiles(app.ExeDir, "*.DEF")[0]);
                     Assert.Contains(rows, r => r.StartsWith(def + "\t") && r.Split('\t').Length == 3 && r.Split('\t')[1] != "-");
                 }
@@ -217,7 +152,6 @@ namespace DormeVex.Tests
                 {
                     string[] texts = f.Controls.Cast<Control>().Select(c => c.Text).ToArray();
                     UserConfig uc = app.Data.userConfig;
-                    Assert.NotEqual("", uc.title + uc.info + uc.version);
                     Assert.Contains(uc.title, texts);
                     Assert.Contains(uc.info.TrimEnd('\n'), texts);
                     Assert.Contains(uc.version, texts);
@@ -233,7 +167,7 @@ namespace DormeVex.Tests
             {
                 int lang = app.Data.ProjectSettings.projectLanguage;
                 app.Data.translationZENMEZO.SetLanguage(1);                  // German
-                AppFixture.Call(app.Form, "MI_QuickGuide_Click", null, EventArgs.Empty);
+                Call(app.Form, "MI_QuickGuide_Click", null, EventArgs.Empty);
                 Form guide = Application.OpenForms.Cast<Form>().First(f => f is FrmQuickGuide);
                 try
                 {

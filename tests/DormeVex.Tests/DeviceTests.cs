@@ -2,12 +2,14 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DormeVex.Data;
 using DormeVex.Forms;
 using Xunit;
+using static DormeVex.Tests.AppFixture;
 
 namespace DormeVex.Tests
 {
@@ -20,35 +22,23 @@ namespace DormeVex.Tests
         private static readonly string Tty = "/dev/ttyUSB3" + Process.GetCurrentProcess().Id;
         private readonly AppFixture app;
         private StandIn standIn;
-        private string oldPort;
 
         public DeviceTests(AppFixture app)
         {
             this.app = app;
             // a new dataset of the first shipped version, the one the stand-in presents
-            app.UiAnswering(() =>
-            {
-                app.Data.storeNecessary = false;
-                app.Data.ProjectSettings.projectSelection = 0;
-                app.Form.MI_New_Click(null, null);
-                app.Data.LevelReached = 0;
-            });
+            app.NewDataset();
+            app.Ui(() => app.Data.LevelReached = 0);
         }
 
         private ZENMEZOAppl Form { get { return app.Form; } }
         private CData Data { get { return app.Data; } }
 
-        private void StartDevice(string options = "--app 0")
-        {
-            Assert.Contains("ptyline", Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "");
-            standIn = new StandIn(app, Tty, options);
-            app.Ui(() => { oldPort = Data.ComPort; Data.ComPort = Tty; });
-        }
+        private void StartDevice(string options = "--app 0") { standIn = new StandIn(app, Tty, options); }
 
         public void Dispose()
         {
-            if (standIn != null) standIn.Dispose(); else File.Delete(Tty);
-            if (oldPort != null) app.Ui(() => Data.ComPort = oldPort);
+            if (standIn != null) standIn.Dispose();
         }
 
         private string Value(string name) { return Data.AktPrjItems.First(p => p.Name == name && p.IsVisible()).Value; }
@@ -56,8 +46,6 @@ namespace DormeVex.Tests
         private bool Listed(string name) { return Form.LVParameter.Items.Cast<ListViewItem>().Any(i => i.SubItems[1].Text == name); }
 
         private void Call(string handler) { AppFixture.Call(Form, handler, null, EventArgs.Empty); }
-
-        private static T Get<T>(object o, string field) { return (T)AppFixture.Field(o, field); }
 
         // the open modal dialog (a message box) is answered
         private void Answer(DialogResult result)
@@ -72,29 +60,18 @@ namespace DormeVex.Tests
                 .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(box) as string));
         }
 
-        private static void Until(Func<bool> done, int seconds)
-        {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!done() && DateTime.Now < end) Thread.Sleep(100);
-            Assert.True(done());
-        }
-
         [Fact]
         public void UploadShowsTheDeviceValuesAndDownloadsComeBack()
         {
             StartDevice();
+            SetValue("C1.02", "777");
             app.UiAnswering(() => Call("MI_Upload_Click"));
             app.Ui(() => Assert.Equal("100", Value("C1.02")));
             // one value edited and downloaded in the parameter editor, as the user does
-            app.UiAnswering(() =>
-            {
-                Form.LVParameter.SelectedItems.Clear();
-                Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "C1.02").Selected = true;
-                AppFixture.Call(Form, "lVParameter_DoubleClick", Form.LVParameter, EventArgs.Empty);
-            }, f => { Get<TextBox>(f, "tBValue").Text = "321"; Get<Button>(f, "btnDownload").PerformClick(); Get<Button>(f, "btnOk").PerformClick(); });
+            app.EditRow("C1.02", f => { Field<TextBox>(f, "tBValue").Text = "321"; Field<Button>(f, "btnDownload").PerformClick(); Field<Button>(f, "btnOk").PerformClick(); });
             SetValue("C1.02", "999");
             SetValue("C1.03", "12.5");
-            app.UiAnswering(() => Call("MI_Download_Click"), AppFixture.Press(DialogResult.Yes));
+            app.UiAnswering(() => Call("MI_Download_Click"), Press(DialogResult.Yes));
             SetValue("C1.03", "1.0");
             app.UiAnswering(() => Call("MI_Upload_Click"));
             // Download all sent the edited C1.02 as well
@@ -107,9 +84,9 @@ namespace DormeVex.Tests
             StartDevice();
             app.UiAnswering(() => Call("MI_Upload_Click"));
             SetValue("C1.02", "444");
-            Action<Form> password = f => { Get<TextBox>(f, "tBPassword").Text = "mirror"; Get<Button>(f, "btnOk").PerformClick(); };
-            app.UiAnswering(() => Call("MI_DownloadMirror_Click"), password, AppFixture.Press(DialogResult.Yes));
-            app.UiAnswering(() => Call("MI_DownloadMirror_Click"), AppFixture.Press(DialogResult.Yes));
+            Action<Form> password = f => { Field<TextBox>(f, "tBPassword").Text = "mirror"; Field<Button>(f, "btnOk").PerformClick(); };
+            app.UiAnswering(() => Call("MI_DownloadMirror_Click"), password, Press(DialogResult.Yes));
+            app.UiAnswering(() => Call("MI_DownloadMirror_Click"), Press(DialogResult.Yes));
             app.UiAnswering(() => Call("MI_Upload_Click"));
             app.Ui(() => Assert.Equal("100", Value("C1.02")));
             app.UiAnswering(() => Call("MI_UploadMirror_Click"));
@@ -117,22 +94,38 @@ namespace DormeVex.Tests
         }
 
         [Fact]
-        public void ProductionFormDownloadsParametersAndMirror()
+        public void ProductionDownloadSendsTheParametersOfTheOpenedFile()
         {
             StartDevice();
-            app.UiAnswering(() => Call("MI_Upload_Click"));
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat");
             SetValue("C1.02", "555");
-            // the form the Download button opens in production mode
-            FrmProduction form = app.Ui(() => new FrmProduction(Data));
+            app.Ui(() => Data.m_Param.WriteData(file, Data.AktKonfig.selectedKonfig, Data.AktKonfig.selectedKonfig));
+            app.NewDataset();
+            Action<bool> production = on => typeof(ApplConfig).GetField("productionMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Data.applConfig, on);
+            app.Ui(() => { Form.OpenFile(file); production(true); });
+            string status = null;
             try
             {
-                app.Ui(() => { form.Show(); Get<CheckBox>(form, "cBParameter").Checked = true; Get<CheckBox>(form, "cBMirror").Checked = true; });
-                app.UiAnswering(() => Get<Button>(form, "btnDownload").PerformClick(), AppFixture.Press(DialogResult.Yes), AppFixture.Press(DialogResult.Yes));
-                app.Ui(() => Assert.StartsWith("Laden erfolgreich", Get<Label>(form, "lBStatus").Text));
+                // the toolbar's Download opens the production form in production mode
+                app.UiAnswering(() => AppFixture.Call(Form, "toolBar_ButtonClick", null, new ToolStripItemClickedEventArgs(Form.TB_DOWNLOAD)),
+                    f => f.BeginInvoke((Action)(() =>
+                    {
+                        Field<CheckBox>(f, "cBParameter").Checked = true;
+                        Field<CheckBox>(f, "cBMirror").Checked = false;
+                        Field<Button>(f, "btnDownload").PerformClick();
+                        status = Field<Label>(f, "lBStatus").Text;
+                        Field<Button>(f, "btnCancel").PerformClick();
+                    })), Press(DialogResult.Yes));
             }
-            finally { app.Ui(() => form.Dispose()); }
+            finally
+            {
+                // an opened file ends the offer of new devices (defaultFile) until the next start
+                app.Ui(() => { production(false); Data.defaultFile = true; });
+                File.Delete(file);
+            }
+            Assert.StartsWith("Laden erfolgreich", status);
             SetValue("C1.02", "1");
-            app.UiAnswering(() => Call("MI_UploadMirror_Click"));
+            app.UiAnswering(() => Call("MI_Upload_Click"));
             app.Ui(() => Assert.Equal("555", Value("C1.02")));
         }
 
@@ -142,7 +135,7 @@ namespace DormeVex.Tests
             StartDevice();
             app.UiAnswering(() => Call("MI_Upload_Click"));
             Action<string> enter = pw => app.UiAnswering(() => Call("MI_PASSWORD_Click"),
-                f => { Get<TextBox>(f, "tBPassword").Text = pw; Get<Button>(f, "btnSend").PerformClick(); });
+                f => { Field<TextBox>(f, "tBPassword").Text = pw; Field<Button>(f, "btnSend").PerformClick(); });
             enter("4711");
             app.Ui(() => { Assert.Equal(0, Data.LevelReached); Assert.False(Listed("R1.05")); });
             enter("1111");
@@ -150,27 +143,54 @@ namespace DormeVex.Tests
         }
 
         [Fact]
-        public void UnknownDeviceIsOfferedAsNewAndLoadsItsList()
+        public void UnknownDeviceIsOfferedAsNewAndLoadsItsListThenNewGoesBack()
         {
             StartDevice("--app 0 --version 12,34a");
             string type = null;
             try
             {
-                app.UiAnswering(() => Call("MI_Upload_Click"), AppFixture.Press(DialogResult.Yes));
+                app.UiAnswering(() => Call("MI_Upload_Click"), Press(DialogResult.Yes));
                 app.Ui(() =>
                 {
                     type = Form.cBFilter.Text;
                     Assert.EndsWith("-1234a", type);
-                    Assert.Contains(Data.ParamEntries.Entry, e => e.ParName == "C1.02" && e.Value == "100");
+                    // the device's raw values, formatted once
+                    Assert.Equal("5.000", Value("C1.01"));
+                    Assert.Equal("10.0", Value("C1.03"));
+                    Assert.Equal("0.0100", Value("C1.05"));
                 });
                 Assert.True(File.Exists(Path.Combine(app.ExeDir, type + ".DET")));
+                app.UiAnswering(() => Form.MI_New_Click(null, null), Press(DialogResult.Yes));
+                app.Ui(() => { Assert.Equal("DMA-3", Form.cBFilter.Text); Assert.Equal("10,00a", Form.cBVersion.Text); });
             }
             finally
             {
                 File.Delete(Path.Combine(app.ExeDir, type + ".DET"));
                 File.Delete(Path.Combine(app.ExeDir, "Data", type + ".dat"));
-                // the new entry's selection would outlast File > New (an index beyond the shipped konfigs)
-                app.Ui(() => Data.ProjectSettings.projectSelection = 0);
+            }
+        }
+
+        [Fact]
+        public void SimulatedDeviceIsRegisteredFromItsParameterStream()
+        {
+            string type = null;
+            try
+            {
+                app.Ui(() => Data.Simulate = true);
+                app.UiAnswering(() => Call("MI_Upload_Click"), Press(DialogResult.Yes));
+                app.Ui(() =>
+                {
+                    type = Form.cBFilter.Text;
+                    Assert.StartsWith("DLVDT-", type);
+                    Assert.Equal("5.000", Value("C1.01"));
+                    Assert.Equal("10.0", Value("C1.03"));
+                });
+            }
+            finally
+            {
+                app.Ui(() => Data.Simulate = false);
+                File.Delete(Path.Combine(app.ExeDir, type.Replace("*", "") + ".DET"));
+                File.Delete(Path.Combine(app.ExeDir, "Data", type.Replace("*", "") + ".dat"));
             }
         }
 
@@ -181,19 +201,19 @@ namespace DormeVex.Tests
             string found = null;
             app.UiAnswering(() => Call("MI_Interface_Click"), f =>
             {
-                Button all = Get<Button>(f, "btnSearchAll");
+                Button all = Field<Button>(f, "btnSearchAll");
                 DateTime end = DateTime.Now.AddSeconds(20);
                 for (int round = 0; round < 2; round++)
                 {
                     // the search that opening starts ends first, then "Search all ports"
-                    while ((!all.Enabled || round == 1 && Get<Label>(f, "lbStatus").Text.IndexOf("found") < 0) && DateTime.Now < end)
+                    while ((!all.Enabled || round == 1 && Field<Label>(f, "lbStatus").Text.IndexOf("found") < 0) && DateTime.Now < end)
                     {
                         Application.DoEvents();
                         Thread.Sleep(50);
                     }
                     if (round == 0) all.PerformClick();
                 }
-                found = string.Join("|", Get<ComboBox>(f, "cbPort").Items.Cast<object>().Select(o => o.ToString()));
+                found = string.Join("|", Field<ComboBox>(f, "cbPort").Items.Cast<object>().Select(o => o.ToString()));
                 f.DialogResult = DialogResult.Cancel;
             });
             Assert.True(found.Split('|').Any(e => e.StartsWith(Tty + " – ") && e.EndsWith("V10.00a")), found);
@@ -221,15 +241,15 @@ namespace DormeVex.Tests
             StartDevice();
             app.UiAnswering(() => Call("MI_Upload_Click"));
             app.UiAnswering(() => Call("MI_PASSWORD_Click"),
-                f => { Get<TextBox>(f, "tBPassword").Text = "2222"; Get<Button>(f, "btnSend").PerformClick(); });
+                f => { Field<TextBox>(f, "tBPassword").Text = "2222"; Field<Button>(f, "btnSend").PerformClick(); });
             int before = -1, after = -1;
             string version = null;
             app.UiAnswering(() => AppFixture.Call(Form, "StartEpcErrorDlg"), f =>
             {
-                ListView list = Get<ListView>(f, "lVEpcError");
+                ListView list = Field<ListView>(f, "lVEpcError");
                 before = list.Items.Count;
                 version = string.Join("|", list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text));
-                Get<Button>(f, "btnDelete").PerformClick();
+                Field<Button>(f, "btnDelete").PerformClick();
                 after = list.Items.Count;
                 f.DialogResult = DialogResult.Cancel;
             });
@@ -256,16 +276,47 @@ namespace DormeVex.Tests
             try
             {
                 // swivel to the zero position (safety question), then the four steps
-                app.UiAnswering(() => AppFixture.Call(form, "SwStart", 2), AppFixture.Press(DialogResult.Yes));
+                app.UiAnswering(() => AppFixture.Call(form, "SwStart", 2), Press(DialogResult.Yes));
                 for (int step = 1; step <= 4; step++)
                 {
                     int s = step;
-                    app.UiAnswering(() => Get<Button>(form, "btnStep" + s).PerformClick(), AppFixture.Press(DialogResult.OK));
-                    if (s < 4) app.Ui(() => { Assert.True(Get<Label>(form, "lbCalibrated" + s).Visible); Assert.Equal("5.000", Get<Label>(form, "lb" + s + "_4").Text.Trim()); });
+                    app.UiAnswering(() => Field<Button>(form, "btnStep" + s).PerformClick(), Press(DialogResult.OK));
+                    if (s < 4) app.Ui(() => { Assert.True(Field<Label>(form, "lbCalibrated" + s).Visible); Assert.Equal("5.000", Field<Label>(form, "lb" + s + "_4").Text.Trim()); });
                 }
                 app.Ui(() => Assert.Equal("5000", Value("C1.12")));
             }
             finally { app.UiAnswering(() => form.Close()); }
+        }
+
+        [Fact]
+        public void CalibrationCopyWritesTheSetAndTheCompareShowsCardAgainstFile()
+        {
+            StartDevice();
+            app.UiAnswering(() => Call("MI_Upload_Click"));
+            SetValue("C1.13", "3");          // both calibration sets are valid
+            SetValue("C1.12", "4321");
+            SetValue("C1.14", "1234");
+            string[] rows = null;
+            app.EditRow("C1.11",
+                copy => copy.BeginInvoke((Action)(() =>
+                {
+                    Button[] buttons = { Field<Button>(copy, "btnCopy1"), Field<Button>(copy, "btnCopy2"), Field<Button>(copy, "btnEnd") };
+                    buttons[0].PerformClick();
+                    Field<GroupBox>(copy, "gBCopy").Controls.OfType<Button>().Single(b => !buttons.Contains(b)).PerformClick();
+                    buttons[2].PerformClick();
+                })),
+                Press(DialogResult.Yes),
+                compare =>
+                {
+                    app.Until(() => Field<Label>(compare, "lbInfo").Text != "", 5000);
+                    rows = Field<ListView>(compare, "lv").Items.Cast<ListViewItem>()
+                        .Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).Where((x, k) => k != 1))).ToArray();
+                    compare.DialogResult = DialogResult.Cancel;
+                },
+                calibrate => calibrate.DialogResult = DialogResult.Cancel);
+            // set 1 (C1.12) went to the card, set 2 (C1.14) not
+            Assert.Contains(rows, r => r.StartsWith("C1.12|4321|4321|"));
+            Assert.Contains(rows, r => r.StartsWith("C1.14|0|1234|"));
         }
 
         [Fact]
@@ -277,23 +328,23 @@ namespace DormeVex.Tests
             try
             {
                 app.Ui(() => { form = new FrmFirmwareUpdate(Data); form.Show(); });
-                Until(() => app.Ui(() => Get<bool>(form, "deviceKnown")), 15);
+                Assert.True(app.Until(() => app.Ui(() => Field<bool>(form, "deviceKnown")), 15000));
                 app.Ui(() =>
                 {
                     form.LoadFile(bad);
-                    Assert.False(Get<Button>(form, "btnStart").Enabled);
+                    Assert.False(Field<Button>(form, "btnStart").Enabled);
                     form.LoadFile(good);
-                    Assert.True(Get<Button>(form, "btnStart").Enabled);
+                    Assert.True(Field<Button>(form, "btnStart").Enabled);
                 });
-                app.UiAnswering(() => Get<Button>(form, "btnStart").PerformClick(), AppFixture.Press(DialogResult.Yes));
-                Until(() => form.UpdateSucceeded, 60);
+                app.UiAnswering(() => Field<Button>(form, "btnStart").PerformClick(), Press(DialogResult.Yes));
+                Assert.True(app.Until(() => form.UpdateSucceeded, 60000));
                 Thread.Sleep(1000);
                 Answer(DialogResult.OK);
                 Thread.Sleep(2000);
                 app.Ui(() => AppFixture.Call(form, "StartQuery"));
-                Until(() => app.Ui(() => Get<Label>(form, "lbDevice").Text.Contains("10.01")), 15);
+                Assert.True(app.Until(() => app.Ui(() => Field<Label>(form, "lbDevice").Text.Contains("10.01")), 15000));
                 int records = File.ReadAllLines(good).Count(l => l != "");
-                app.Ui(() => Assert.Contains("Update: " + records + " records received", Get<TextBox>(form, "tbLog").Text));
+                app.Ui(() => Assert.Contains("Update: " + records + " records received", Field<TextBox>(form, "tbLog").Text));
             }
             finally
             {
@@ -332,7 +383,7 @@ namespace DormeVex.Tests
         {
             // another unit (serial), whose inactive app the upload finds and offers to activate at once
             StartDevice("--app 3 --serial 4711");
-            app.UiAnswering(() => { Call("MI_Upload_Click"); Application.DoEvents(); }, AppFixture.Press(DialogResult.Cancel));
+            app.UiAnswering(() => { Call("MI_Upload_Click"); Application.DoEvents(); }, Press(DialogResult.Cancel));
             app.Ui(() => Assert.True(Form.MI_AppActivate.Available));
             string message = null;
             app.UiAnswering(() => Call("MI_AppActivate_Click"),

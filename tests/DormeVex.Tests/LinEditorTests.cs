@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using DormeVex.Controls;
 using DormeVex.Forms.Graph;
 using Xunit;
+using static DormeVex.Tests.AppFixture;
 
 namespace DormeVex.Tests
 {
@@ -17,21 +18,15 @@ namespace DormeVex.Tests
         public LinEditorTests(AppFixture app)
         {
             this.app = app;
-            app.UiAnswering(() => { app.Data.storeNecessary = false; app.Form.MI_New_Click(null, null); });
+            app.NewDataset();
         }
 
         private void Edit(Action<LinEditor, LinEditPlotter, NumericUpDown[], NumericUpDown[]> answer)
         {
-            app.UiAnswering(() =>
+            app.EditRow("L0.01", f =>
             {
-                app.Form.LVParameter.SelectedItems.Clear();
-                app.Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "L0.01").Selected = true;
-                AppFixture.Call(app.Form, "lVParameter_DoubleClick", app.Form.LVParameter, EventArgs.Empty);
-            }, f =>
-            {
-                var editor = (LinEditor)AppFixture.Field(f, "linEditor");
-                answer(editor, (LinEditPlotter)AppFixture.Field(editor, "plotter"),
-                    (NumericUpDown[])AppFixture.Field(editor, "nUDX"), (NumericUpDown[])AppFixture.Field(editor, "nUDY"));
+                var editor = Field<LinEditor>(f, "linEditor");
+                answer(editor, Field<LinEditPlotter>(editor, "plotter"), Field<NumericUpDown[]>(editor, "nUDX"), Field<NumericUpDown[]>(editor, "nUDY"));
             });
         }
 
@@ -54,15 +49,15 @@ namespace DormeVex.Tests
                 Rectangle area = plotter.GraphArea;
                 Func<float, float, MouseEventArgs> at = (x, y) => new MouseEventArgs(MouseButtons.Left, 1,
                     area.Left + (int)(x / 10 * area.Width), area.Bottom - (int)(y / 10 * area.Height), 0);
-                AppFixture.Call(plotter, "Plotter_MouseMove", plotter, at(5, 4));
-                AppFixture.Call(plotter, "LinEditPlotter_MouseDown", plotter, at(5, 4));
-                AppFixture.Call(plotter, "Plotter_MouseMove", plotter, at(5.5F, 9));
-                AppFixture.Call(plotter, "LinEditPlotter_MouseUp", plotter, at(5.5F, 9));
+                Call(plotter, "Plotter_MouseMove", plotter, at(5, 4));
+                Call(plotter, "LinEditPlotter_MouseDown", plotter, at(5, 4));
+                Call(plotter, "Plotter_MouseMove", plotter, at(5.5F, 9));
+                Call(plotter, "LinEditPlotter_MouseUp", plotter, at(5.5F, 9));
                 Assert.Equal(5.50M, ys[4].Value);
                 Assert.InRange(xs[4].Value, 5.4M, 5.6M);
                 Assert.Equal(new PointF((float)xs[4].Value * 1000, 5.5F), (PointF)plotter.Channels[0].Points[4]);
 
-                ((Button)AppFixture.Field(editor, "btnOk")).PerformClick();
+                Field<Button>(editor, "btnOk").PerformClick();
             });
 
             // stored in the group's parameters, marked as not yet on the device
@@ -74,7 +69,7 @@ namespace DormeVex.Tests
             {
                 x4 = xs[4].Value;
                 Assert.Equal(2.50M, ys[2].Value);
-                ((Button)AppFixture.Field(editor, "btnCancel")).PerformClick();
+                Field<Button>(editor, "btnCancel").PerformClick();
             });
             Assert.Equal(x4.ToString("F2", System.Globalization.CultureInfo.InvariantCulture), Value("305"));
         }

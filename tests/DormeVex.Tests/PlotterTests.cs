@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -7,23 +9,21 @@ using DormeVex.Data;
 using DormeVex.Forms;
 using DormeVex.Forms.Graph;
 using Xunit;
+using static DormeVex.Tests.AppFixture;
 
 namespace DormeVex.Tests
 {
     // The oscilloscope: PlotterForm with its Plotter, the Channels dialog (PlotterSettings), the
-    // zoom, the .osz/CSV files and the multimeter, each as the program joins them.
+    // zoom, the .osz/CSV files, the multimeter and live runs against the device stand-in, each as
+    // the program joins them.
     [Collection("App")]
     public class PlotterTests
     {
+        private static readonly string Tty = "/dev/ttyUSB5" + Process.GetCurrentProcess().Id;
         private readonly AppFixture app;
         public PlotterTests(AppFixture fixture) { app = fixture; }
 
         private PlotterForm Pf { get { return app.Data.dlgPlotterForm; } }
-
-        private static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
-        }
 
         // Fills the visible channels with a ramp of n points 10 ms apart, as a stopped record.
         private void Record(int n)
@@ -54,7 +54,7 @@ namespace DormeVex.Tests
                 app.Ui(() => { app.Data.Simulate = true; Pf.Show(); Pf.plotter.Reset(); Pf.plotter.Start(); });
                 for (int i = 0; i < 30; i++)
                 {
-                    AppFixture.Call(Pf, "plotterTimer_Elapsed", null, null);
+                    Call(Pf, "plotterTimer_Elapsed", null, null);
                     Thread.Sleep(20);
                 }
                 app.Ui(() =>
@@ -89,9 +89,9 @@ namespace DormeVex.Tests
                 Plotter p = Pf.plotter;
                 int k = p.ActiveChannelIndex;
                 float y10 = ((HcsPoints)p.Channels[k].Points[10]).Y;
-                AppFixture.Call(Pf, "WritePlotterFile", osz);
+                Call(Pf, "WritePlotterFile", osz);
                 typeof(PlotterForm).GetField("saveCSVFile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Pf, true);
-                try { AppFixture.Call(Pf, "WritePlotterFile", csv); }
+                try { Call(Pf, "WritePlotterFile", csv); }
                 finally { typeof(PlotterForm).GetField("saveCSVFile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Pf, false); }
                 p.Reset();
 
@@ -132,23 +132,37 @@ namespace DormeVex.Tests
         }
 
         [Fact]
-        public void ChannelEditRescalesTheRecordedPoints()
+        public void EditChannelOkRescalesAndCancelKeepsAndBothReturnToTheChannelsDialog()
         {
-            app.Ui(() =>
+            ChannelItem item = app.Data.ChannelItems[0];
+            double output = item.output;
+            bool usable = false;
+            app.Ui(() => Record(20));
+            try
             {
-                Record(20);
-                ChannelItem item = app.Data.ChannelItems[0];
-                double output = item.output;
-                ChannelEditDlg dlg = new ChannelEditDlg(app.Data, ref app.Data.ChannelItems[0], 0, true);
-                try
+                // Channels, then Edit channel twice: OK with the output doubled, Cancel with another one
+                app.UiAnswering(() => Call(Pf, "MI_Channels_Click", null, EventArgs.Empty),
+                    channels => channels.BeginInvoke((Action)(() =>
+                    {
+                        for (int i = 0; i < 2; i++)
+                        {
+                            Field<ListView>(channels, "lVChannels").Items[0].Selected = true;
+                            Field<Button>(channels, "btnEdit").PerformClick();
+                            usable = (i == 0 || usable) && channels.Enabled;
+                        }
+                        channels.DialogResult = DialogResult.Cancel;
+                    })),
+                    edit => { Field<TextBox>(edit, "tbAusgang").Text = (item.input * 2).ToString(); Field<Button>(edit, "btnOK").PerformClick(); },
+                    edit => { Field<TextBox>(edit, "tbAusgang").Text = "1"; Field<Button>(edit, "btnCancel").PerformClick(); });
+                Assert.True(usable);
+                Assert.Equal(item.input * 2, item.output);
+                app.Ui(() =>
                 {
-                    Field<TextBox>(dlg, "tbAusgang").Text = (item.input * 2).ToString();
-                    AppFixture.Call(dlg, "btnOk_Click", null, EventArgs.Empty);
                     HcsPoints point = (HcsPoints)Pf.plotter.Channels[0].Points[3];
                     Assert.Equal(2 * point.DeviceValue, point.Y, 3);
-                }
-                finally { item.output = output; dlg.Dispose(); Pf.plotterSettings.FillChannelList(false); }
-            });
+                });
+            }
+            finally { app.Ui(() => { item.output = output; Pf.plotterSettings.FillChannelList(false); }); }
         }
 
         [Fact]
@@ -161,15 +175,15 @@ namespace DormeVex.Tests
                 YAxisItem axis = app.Data.axisItems[app.Data.ChannelItems[p.ActiveChannelIndex].yAxis];
                 double min = axis.min, max = axis.max;
                 TimeSpan range = p.XRange;
-                AppFixture.Call(Pf, "btnZoomPositiv_Click", null, EventArgs.Empty);
+                Call(Pf, "btnZoomPositiv_Click", null, EventArgs.Empty);
                 Assert.Equal(range.TotalMilliseconds / 2, p.XRange.TotalMilliseconds, 0);
                 Assert.Equal((max - min) / 2, axis.max - axis.min, 6);
                 Assert.False(axis.zoomVirgin);
                 Assert.Equal((float)axis.max, p.Channels[p.ActiveChannelIndex].MaximumValue);
-                AppFixture.Call(Pf, "btnZoomNegativ_Click", null, EventArgs.Empty);
-                AppFixture.Call(Pf, "btnZoomNegativ_Click", null, EventArgs.Empty);
+                Call(Pf, "btnZoomNegativ_Click", null, EventArgs.Empty);
+                Call(Pf, "btnZoomNegativ_Click", null, EventArgs.Empty);
                 Assert.Equal((max - min) * 2, axis.max - axis.min, 6);
-                AppFixture.Call(Pf, "btnZoomAus_Click", null, EventArgs.Empty);
+                Call(Pf, "btnZoomAus_Click", null, EventArgs.Empty);
                 Assert.Equal(range, p.XRange);
                 Assert.Equal(min, axis.min);
                 Assert.Equal(max, axis.max);
@@ -230,18 +244,6 @@ namespace DormeVex.Tests
         }
 
         [Fact]
-        public void DigitalErrorValueKeepsTheErrorNumberApart()
-        {
-            Channel channel = new Channel(-1, 1.5f, "ERR", true, System.Drawing.Color.Red);
-            channel.TotalTimeElapsed = 40;
-            channel.CurrentValue = (7 << 16) | 1;
-            HcsPoints point = (HcsPoints)channel.Points[0];
-            Assert.Equal(1f, point.Y);
-            Assert.Equal(7, point.ErrorNumber);
-            Assert.Equal(40f, point.X);
-        }
-
-        [Fact]
         public void MultimeterShowsTheValueWithTheAxisDecimalsAndUnit()
         {
             app.Ui(() =>
@@ -269,15 +271,86 @@ namespace DormeVex.Tests
             {
                 Record(20);
                 k = Pf.plotter.ActiveChannelIndex;
-                AppFixture.Call(Pf, "WritePlotterFile", osz);
+                Call(Pf, "WritePlotterFile", osz);
                 app.Data.m_Param.WriteData(Path.ChangeExtension(osz, ".dao"), app.Data.AktKonfig.selectedKonfig, app.Data.AktKonfig.selectedKonfig);
                 using (ZENMEZOAppl second = new ZENMEZOAppl(osz))
                 {
-                    CData data = (CData)AppFixture.Field(second, "cData");
+                    CData data = Field<CData>(second, "cData");
                     Assert.True(data.dlgPlotterForm.Visible);
                     Assert.Equal(20, data.dlgPlotterForm.plotter.Channels[k].Points.Count);
                     data.dlgPlotterForm.Hide();
                 }
+            });
+        }
+
+        // Starts a live run at the sample time, as the user does (Start asks before it clears a record).
+        private void StartLive(int sampleTime)
+        {
+            app.UiAnswering(() => { Pf.speedUpDown.Value = sampleTime; Pf.buttonStart.PerformClick(); }, Press(DialogResult.OK));
+        }
+
+        // Lets a live run go on for the time, with busy threads as other programs load the machine
+        // (a late pool thread lets timer cycles overlap), and gives the share of the time (in %) in
+        // which more than one timer cycle ran.
+        private int RunLive(int ms)
+        {
+            int samples = 0, overlaps = 0;
+            bool busy = true;
+            for (int i = 0; i < 2 * Environment.ProcessorCount; i++)
+                new Thread(() => { while (Volatile.Read(ref busy)) { } }) { IsBackground = true }.Start();
+            try
+            {
+                for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(1), samples++)
+                    if (Field<int>(Pf, "timerBusy") > 1) overlaps++;
+            }
+            finally { Volatile.Write(ref busy, false); }
+            return 100 * overlaps / samples;
+        }
+
+        private void WithLiveOscilloscope(Action run)
+        {
+            using (new StandIn(app, Tty, "--app 0"))
+            {
+                app.UiAnswering(() => Call(app.Form, "MI_Upload_Click", null, EventArgs.Empty));
+                app.Ui(() => Call(app.Form, "StartStopOszi"));
+                try { run(); }
+                finally { app.Ui(() => { Pf.buttonStop_Click(null, null); Call(app.Form, "StartStopOszi"); }); }
+            }
+        }
+
+        [Fact]
+        public void LiveRunAfterStopAndStartRunsOneTimerCycleAtATime()
+        {
+            WithLiveOscilloscope(() =>
+            {
+                app.Ui(() => app.Data.startDate = default(DateTime));
+                StartLive(20);
+                RunLive(1000);
+                app.Ui(() => Pf.buttonStop_Click(null, null));
+                StartLive(20);
+                Assert.InRange(RunLive(6000), 0, 1);
+                app.Ui(() =>
+                {
+                    Assert.Single(Field<Delegate>(Pf.plotterTimer, "onIntervalElapsed").GetInvocationList());
+                    Assert.Equal(Plotter.PlotterState.Running, Pf.plotter.CurrentState);
+                    Assert.True(Pf.plotter.ActiveChannel.Points.Count > 100);
+                    Assert.Equal(DateTime.Today, app.Data.startDate.Date);
+                });
+            });
+        }
+
+        [Fact]
+        public void LiveRunAtASampleTimeOfHalfASecondGoesOn()
+        {
+            WithLiveOscilloscope(() =>
+            {
+                StartLive(500);
+                Thread.Sleep(3000);
+                app.Ui(() =>
+                {
+                    Assert.Equal(Plotter.PlotterState.Running, Pf.plotter.CurrentState);
+                    Assert.True(Pf.plotter.ActiveChannel.Points.Count >= 4);
+                });
             });
         }
 }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using DormeVex.Data;
 using DormeVex.Forms;
 using Xunit;
+using static DormeVex.Tests.AppFixture;
 
 namespace DormeVex.Tests
 {
@@ -20,10 +21,7 @@ namespace DormeVex.Tests
         }
 
         // Each test starts from, and leaves, a new dataset of the first version.
-        public void Dispose()
-        {
-            app.UiAnswering(() => { Data.storeNecessary = false; Data.ProjectSettings.projectSelection = 0; Form.MI_New_Click(null, null); });
-        }
+        public void Dispose() { app.NewDataset(); }
 
         private ZENMEZOAppl Form { get { return app.Form; } }
         private CData Data { get { return app.Data; } }
@@ -35,34 +33,23 @@ namespace DormeVex.Tests
             return Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == name).SubItems[2].Text;
         }
 
-        // Double-clicks a row of the parameter list, as the user does, and answers the editor.
-        private void Edit(string name, Action<Form> answer)
-        {
-            app.UiAnswering(() =>
-            {
-                Form.LVParameter.SelectedItems.Clear();
-                Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == name).Selected = true;
-                AppFixture.Call(Form, "lVParameter_DoubleClick", Form.LVParameter, EventArgs.Empty);
-            }, answer);
-        }
-
         private static Action<Form> TypeValue(string text)
         {
-            return f => { ((TextBox)AppFixture.Field(f, "tBValue")).Text = text; ((Button)AppFixture.Field(f, "btnOk")).PerformClick(); };
+            return f => { Field<TextBox>(f, "tBValue").Text = text; Field<Button>(f, "btnOk").PerformClick(); };
         }
 
         private static Action<Form> ChooseItem(int index)
         {
-            return f => { ((ComboBox)AppFixture.Field(f, "cBValue")).SelectedIndex = index; ((Button)AppFixture.Field(f, "btnOk")).PerformClick(); };
+            return f => { Field<ComboBox>(f, "cBValue").SelectedIndex = index; Field<Button>(f, "btnOk").PerformClick(); };
         }
 
         private Action<Form> ChooseFile(string dialogField, string path)
         {
-            FileDialog dialog = (FileDialog)AppFixture.Field(Form, dialogField);
+            FileDialog dialog = Field<FileDialog>(Form, dialogField);
             return f =>
             {
-                ((ComboBox)AppFixture.Field(dialog, "fileNameComboBox")).Text = path;
-                ((Button)AppFixture.Field(dialog, "openSaveButton")).PerformClick();
+                Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
+                Field<Button>(dialog, "openSaveButton").PerformClick();
             };
         }
 
@@ -84,13 +71,13 @@ namespace DormeVex.Tests
         [Fact]
         public void EditingValueOnOffEnumAndGroupChangesTheDataset()
         {
-            Edit("C1.01", TypeValue("7.250"));
-            Edit("R1.02", ChooseItem(1));
-            Edit("R1.03", ChooseItem(2));
-            Edit("G0.01", f =>
+            app.EditRow("C1.01", TypeValue("7.250"));
+            app.EditRow("R1.02", ChooseItem(1));
+            app.EditRow("R1.03", ChooseItem(2));
+            app.EditRow("G0.01", f =>
             {
-                AppFixture.Call(f, "CellOf", 0).GetType().GetProperty("Value").SetValue(AppFixture.Call(f, "CellOf", 0), "150");
-                ((Button)AppFixture.Field(f, "btnOk")).PerformClick();
+                Call(f, "CellOf", 0).GetType().GetProperty("Value").SetValue(Call(f, "CellOf", 0), "150");
+                Field<Button>(f, "btnOk").PerformClick();
             });
             app.Ui(() =>
             {
@@ -106,29 +93,55 @@ namespace DormeVex.Tests
         [Fact]
         public void UndoRedoAndHistoryWalkTheEdits()
         {
-            Edit("C1.02", TypeValue("300"));
-            Edit("C1.02", TypeValue("400"));
+            app.EditRow("C1.02", TypeValue("300"));
+            app.EditRow("C1.02", TypeValue("400"));
             app.Ui(() =>
             {
-                AppFixture.Call(Form, "HistoryUndo");
+                Call(Form, "HistoryUndo");
                 Assert.Equal("300", Value("C1.02"));
-                AppFixture.Call(Form, "HistoryUndo");
+                Call(Form, "HistoryUndo");
                 Assert.Equal("100", Value("C1.02"));
-                AppFixture.Call(Form, "HistoryRedo");
+                Call(Form, "HistoryRedo");
                 Assert.Equal("300", Value("C1.02"));
                 Assert.Equal("300", ListValue("C1.02"));
             });
-            app.UiAnswering(() => AppFixture.Call(Form, "ShowHistory"),
-                f => ((Button)AppFixture.Field(f, "btnClose")).PerformClick());
+            // the history window goes back to the state before the first edit
+            app.UiAnswering(() => Call(Form, "ShowHistory"), f =>
+            {
+                ListView steps = Field<ListView>(f, "lv");
+                steps.SelectedItems.Clear();
+                steps.Items[0].Selected = true;
+                Field<Button>(f, "btnJump").PerformClick();
+                Field<Button>(f, "btnClose").PerformClick();
+            });
+            app.Ui(() => { Assert.Equal("100", Value("C1.02")); Assert.Equal("100", ListValue("C1.02")); });
+        }
+
+        [Fact]
+        public void ReturnInTheValueBoxEndsTheEditorAndAnOutOfRangeValueIsRefused()
+        {
+            // typed, then Return, as the value box's key handlers get it
+            Func<string, Action<Form>> typeReturn = text => f =>
+            {
+                TextBox box = Field<TextBox>(f, "tBValue");
+                box.Text = text;
+                Call(f, "tBValue_KeyUp", box, new KeyEventArgs(Keys.D0));
+                Call(f, "tBValue_KeyDown", box, new KeyEventArgs(Keys.Return));
+            };
+            app.EditRow("C1.01", typeReturn("7.500"));
+            app.Ui(() => { Assert.Equal("7.500", Value("C1.01")); Assert.True(Form.Enabled); });
+            // C1.01 ranges 0..10: Return leaves 12.000 in the editor, which Cancel then ends
+            app.EditRow("C1.01", f => { typeReturn("12.000")(f); Assert.True(f.Visible); Field<Button>(f, "btnCancel").PerformClick(); });
+            app.Ui(() => { Assert.Equal("7.500", ListValue("C1.01")); Assert.True(Form.Enabled); });
         }
 
         [Fact]
         public void NewAsksAndResetsToTheDefinition()
         {
-            Edit("C1.02", TypeValue("250"));
-            app.UiAnswering(() => Form.MI_New_Click(null, null), AppFixture.Press(DialogResult.No));
+            app.EditRow("C1.02", TypeValue("250"));
+            app.UiAnswering(() => Form.MI_New_Click(null, null), Press(DialogResult.No));
             app.Ui(() => Assert.Equal("250", Value("C1.02")));
-            app.UiAnswering(() => Form.MI_New_Click(null, null), AppFixture.Press(DialogResult.Yes));
+            app.UiAnswering(() => Form.MI_New_Click(null, null), Press(DialogResult.Yes));
             app.Ui(() => { Assert.Equal("100", Value("C1.02")); Assert.Equal("-", Data.FileName); });
         }
 
@@ -136,13 +149,13 @@ namespace DormeVex.Tests
         public void SaveAsSaveAndOpenRoundTripTheValues()
         {
             string file = TempFile(".dat");
-            Edit("C1.02", TypeValue("321"));
-            app.UiAnswering(() => Form.MI_Save_Click(null, null), ChooseFile("saveFileDialog", file));
+            app.EditRow("C1.02", TypeValue("321"));
+            app.UiAnswering(() => Call(Form, "MI_SAVE_AS_Click", null, EventArgs.Empty), ChooseFile("saveFileDialog", file));
             Assert.True(File.Exists(file));
             app.Ui(() => Assert.Equal(file, Data.FileName));
-            Edit("C1.02", TypeValue("654"));
-            app.UiAnswering(() => Form.MI_Save_Click(null, null), AppFixture.Press(DialogResult.Yes));
-            Edit("C1.02", TypeValue("999"));
+            app.EditRow("C1.02", TypeValue("654"));
+            app.UiAnswering(() => Form.MI_Save_Click(null, null), Press(DialogResult.Yes));
+            app.EditRow("C1.02", TypeValue("999"));
             app.UiAnswering(() => Form.MI_Open_Click(null, null), ChooseFile("openFileDialog", file));
             app.Ui(() => { Assert.Equal("654", Value("C1.02")); Assert.Equal(file, Data.FileName); });
         }
@@ -150,8 +163,8 @@ namespace DormeVex.Tests
         [Fact]
         public void QuitAsksWhenUnsavedAndNoKeepsTheWindow()
         {
-            Edit("C1.02", TypeValue("222"));
-            app.UiAnswering(() => Form.Close(), AppFixture.Press(DialogResult.No));
+            app.EditRow("C1.02", TypeValue("222"));
+            app.UiAnswering(() => Form.Close(), Press(DialogResult.No));
             app.Ui(() => Assert.True(Form.Visible));
         }
 
@@ -161,11 +174,11 @@ namespace DormeVex.Tests
             app.Ui(() =>
             {
                 ToolStripItemCollection langs = Form.cMLanguage.Items;
-                AppFixture.Call(Form, "MI_LANGUAGE_Click", langs[1], EventArgs.Empty);
+                Call(Form, "MI_LANGUAGE_Click", langs[1], EventArgs.Empty);
                 Assert.Equal("Datei", Form.MenuBar.Items[0].Text);
-                AppFixture.Call(Form, "MI_LANGUAGE_Click", langs[2], EventArgs.Empty);
+                Call(Form, "MI_LANGUAGE_Click", langs[2], EventArgs.Empty);
                 Assert.Equal("Fichier", Form.MenuBar.Items[0].Text);
-                AppFixture.Call(Form, "MI_LANGUAGE_Click", langs[0], EventArgs.Empty);
+                Call(Form, "MI_LANGUAGE_Click", langs[0], EventArgs.Empty);
                 Assert.Equal("File", Form.MenuBar.Items[0].Text);
             });
         }
@@ -174,13 +187,13 @@ namespace DormeVex.Tests
         public void ProjectFileOnTheCommandLineIsOpened()
         {
             string file = TempFile(".dat");
-            Edit("C1.02", TypeValue("777"));
+            app.EditRow("C1.02", TypeValue("777"));
             app.Ui(() => Data.m_Param.WriteData(file, Data.AktKonfig.selectedKonfig, Data.AktKonfig.selectedKonfig));
             app.Ui(() =>
             {
                 using (ZENMEZOAppl second = new ZENMEZOAppl(file))
                 {
-                    CData data = (CData)AppFixture.Field(second, "cData");
+                    CData data = Field<CData>(second, "cData");
                     Assert.Equal(file, data.FileName);
                     Assert.Equal("777", data.AktPrjItems.First(p => p.Name == "C1.02" && p.IsVisible()).Value);
                 }
@@ -192,8 +205,8 @@ namespace DormeVex.Tests
         {
             string file = TempFile(".dat");
             app.Ui(() => Data.m_Param.WriteData(file, Data.AktKonfig.selectedKonfig, Data.AktKonfig.selectedKonfig));
-            app.UiAnswering(() => AppFixture.Call(Form, "MI_UPDATE_PARAMETERFILE_DATA_Click", null, EventArgs.Empty),
-                ChooseFile("openFileDialog", file), AppFixture.Press(DialogResult.OK));
+            app.UiAnswering(() => Call(Form, "MI_UPDATE_PARAMETERFILE_DATA_Click", null, EventArgs.Empty),
+                ChooseFile("openFileDialog", file), Press(DialogResult.OK));
             app.Ui(() =>
             {
                 Assert.Equal("11,00a", Data.AktKonfig.Entrys[0].Version);
@@ -207,11 +220,11 @@ namespace DormeVex.Tests
         public void ImportDataTakesAProjectIntoTheChosenVersion()
         {
             string file = TempFile(".dat");
-            Edit("C1.02", TypeValue("432"));
+            app.EditRow("C1.02", TypeValue("432"));
             app.Ui(() => { Data.m_Param.WriteData(file, Data.AktKonfig.selectedKonfig, Data.AktKonfig.selectedKonfig); Data.storeNecessary = false; });
             File.Delete(Path.Combine(Environment.CurrentDirectory, "Import.dat"));
-            app.UiAnswering(() => AppFixture.Call(Form, "MI_IMPORT_DATA_Click", null, EventArgs.Empty),
-                f => { ((ComboBox)AppFixture.Field(f, "cBVersion")).SelectedIndex = 1; ((Button)AppFixture.Field(f, "btnOk")).PerformClick(); },
+            app.UiAnswering(() => Call(Form, "MI_IMPORT_DATA_Click", null, EventArgs.Empty),
+                f => { Field<ComboBox>(f, "cBVersion").SelectedIndex = 1; Field<Button>(f, "btnOk").PerformClick(); },
                 ChooseFile("openFileDialog", file));
             app.Ui(() =>
             {
@@ -242,9 +255,9 @@ namespace DormeVex.Tests
             {
                 Form.LVParameter.SelectedItems.Clear();
                 Form.LVParameter.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "C1.01").Selected = true;
-                AppFixture.Call(Form, "CMI_ShowHint_Click", null, EventArgs.Empty);
+                Call(Form, "CMI_ShowHint_Click", null, EventArgs.Empty);
                 RTFViewer viewer = Application.OpenForms.OfType<RTFViewer>().Single();
-                Assert.Contains("command value", ((RichTextBox)AppFixture.Field(viewer, "rTfHint")).Text);
+                Assert.Contains("command value", Field<RichTextBox>(viewer, "rTfHint").Text);
                 viewer.Close();
             });
         }

@@ -68,24 +68,23 @@ namespace DormeVex.Forms.Graph
 		}
 
 		/// <summary>
-		/// Number of divisions of the time axis; values below 1 are taken as 1, since the grid and
-		/// labels divide by it.
+		/// Number of divisions of the time axis; the grid and labels divide by it.
 		/// </summary>
 		[Category("Appearance")]
 		public int GraduationsX
 		{
 			get { return this.graduationsX; }
-			set { this.graduationsX = value < 1 ? 1 : value; this.RefreshDisplay(); }
+			set { this.graduationsX = value; this.RefreshDisplay(); }
 		}
 
 		/// <summary>
-		/// Number of divisions of the value axis; at least 1.
+		/// Number of divisions of the value axis.
 		/// </summary>
 		[Category("Appearance")]
 		public int GraduationsY
 		{
 			get { return this.graduationsY; }
-			set { this.graduationsY = value < 1 ? 1 : value; this.RefreshDisplay(); }
+			set { this.graduationsY = value; this.RefreshDisplay(); }
 		}
 
 		/// <summary>

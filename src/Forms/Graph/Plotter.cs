@@ -3,7 +3,6 @@ namespace DormeVex.Forms.Graph
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
-	using System.Diagnostics;
 	using System.Drawing;
 	using System.Globalization;
 	using System.Threading;
@@ -16,7 +15,7 @@ namespace DormeVex.Forms.Graph
 	/// The oscilloscope plot. The timer thread appends points to the channels and calls
 	/// UpdateDisplay; painting runs on the UI thread. While running, the time window follows the
 	/// newest point (rolling, or page by page when cData.Refresh is set); when stopped, a scroll
-	/// bar moves through the record and the mouse shows a crosshair with the values under it.
+	/// bar moves through the record.
 	/// Analog curves are scaled by their channel's Min/Max (= their Y axis), digital channels are
 	/// drawn in bands below the analog area. Time values are in ms.
 	/// </summary>
@@ -54,7 +53,6 @@ namespace DormeVex.Forms.Graph
 		private TimeAxisStyle timeDisplayStyle = TimeAxisStyle.SecondWithUnitDisplay;
 		private int leftDisplayLimit = 0;
 		private int bandHeight = 0;
-		private Point mouseHoverCoordinates = new Point(-1, -1);
 		private int refreshPending = 0;
 
 		public Plotter()
@@ -76,14 +74,10 @@ namespace DormeVex.Forms.Graph
 			this.contextMenuStrip.Items.Add("ZoomIn", null, new EventHandler(this.ZoomPositivClick));
 			this.contextMenuStrip.Items.Add("ZoomOut", null, new EventHandler(this.ZoomNegativClick));
 			this.contextMenuStrip.Items.Add("ZoomOff", null, new EventHandler(this.ZoomAusClick));
-			// The zoom buttons of the form are hidden while running, so is this menu.
-			this.contextMenuStrip.Opening += (s, e) => { e.Cancel = this.currentState == PlotterState.Running; };
 			this.ContextMenuStrip = this.contextMenuStrip;
 
 			this.SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer | ControlStyles.ResizeRedraw, true);
 			this.UpdateStyles();
-			this.MouseMove += new MouseEventHandler(this.Plotter_MouseMove);
-			this.MouseLeave += new EventHandler(this.Plotter_MouseLeave);
 		}
 
 		public delegate void PlotterEventHandler(object sender, PlotterEventArgs e);
@@ -129,7 +123,7 @@ namespace DormeVex.Forms.Graph
 		[Browsable(false)]
 		public Channel ActiveChannel
 		{
-			get { return this.channelCollection[this.activeChannelIndex < this.channelCollection.Count ? this.activeChannelIndex : 0]; }
+			get { return this.channelCollection[this.activeChannelIndex]; }
 		}
 
 		public float ActiveMinValue { get; set; }
@@ -155,10 +149,7 @@ namespace DormeVex.Forms.Graph
 			get { return this.xRange; }
 			set
 			{
-				if (value.TotalMilliseconds >= 1)
-				{
-					this.xRange = value;
-				}
+				this.xRange = value;
 				this.Invalidate();
 			}
 		}
@@ -198,25 +189,25 @@ namespace DormeVex.Forms.Graph
 		public int GraphMarginLeft
 		{
 			get { return this.graphMarginLeft; }
-			set { this.graphMarginLeft = Math.Max(0, value); this.Invalidate(); }
+			set { this.graphMarginLeft = value; this.Invalidate(); }
 		}
 
 		public int GraphMarginTop
 		{
 			get { return this.graphMarginTop; }
-			set { this.graphMarginTop = Math.Max(0, value); this.Invalidate(); }
+			set { this.graphMarginTop = value; this.Invalidate(); }
 		}
 
 		public int GraphMarginRight
 		{
 			get { return this.graphMarginRight; }
-			set { this.graphMarginRight = Math.Max(0, value); this.Invalidate(); }
+			set { this.graphMarginRight = value; this.Invalidate(); }
 		}
 
 		public int GraphMarginBottom
 		{
 			get { return this.graphMarginBottom; }
-			set { this.graphMarginBottom = Math.Max(0, value); this.Invalidate(); }
+			set { this.graphMarginBottom = value; this.Invalidate(); }
 		}
 
 		private int RangeMs
@@ -240,8 +231,7 @@ namespace DormeVex.Forms.Graph
 		}
 
 		/// <summary>
-		/// Stops plotting. The points stay; the scroll bar, crosshair and value readout become
-		/// available.
+		/// Stops plotting. The points stay; the scroll bar becomes available.
 		/// </summary>
 		public void Stop()
 		{
@@ -295,24 +285,11 @@ namespace DormeVex.Forms.Graph
 		}
 
 		/// <summary>
-		/// Makes a channel active; -1 goes to the next enabled channel.
+		/// Makes a channel active.
 		/// </summary>
 		public void SetChannel(int nextChannel)
 		{
-			int count = this.channelCollection.Count;
-			if (nextChannel == -1)
-			{
-				for (int i = 1; i <= count; i++)
-				{
-					int k = (this.activeChannelIndex + i) % count;
-					if (this.channelCollection[k].Enabled)
-					{
-						nextChannel = k;
-						break;
-					}
-				}
-			}
-			this.activeChannelIndex = (nextChannel >= 0 && nextChannel < count) ? nextChannel : 0;
+			this.activeChannelIndex = nextChannel;
 			this.ActiveMinValue = this.ActiveChannel.MinimumValue;
 			this.ActiveMaxValue = this.ActiveChannel.MaximumValue;
 			if (this.currentState != PlotterState.Running)
@@ -321,7 +298,7 @@ namespace DormeVex.Forms.Graph
 			}
 			if (this.PlotterStateChanged != null)
 			{
-				this.PlotterStateChanged(this, new PlotterEventArgs(this));
+				this.PlotterStateChanged(this, new PlotterEventArgs());
 			}
 		}
 
@@ -451,15 +428,7 @@ namespace DormeVex.Forms.Graph
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			try
-			{
-				this.Draw(e.Graphics);
-			}
-			catch (Exception ex)
-			{
-				// A point list changing under the paint is drawn again on the next update.
-				Trace.WriteLine(ex);
-			}
+			this.Draw(e.Graphics);
 			base.OnPaint(e);
 		}
 
@@ -507,7 +476,6 @@ namespace DormeVex.Forms.Graph
 				this.ActiveChannel.ChannelCursor.Draw(graphics);
 			}
 			graphics.ResetClip();
-			this.DrawCrossHair(graphics, plotArea, left, range);
 		}
 
 		private bool IsDigital(int index)
@@ -681,78 +649,6 @@ namespace DormeVex.Forms.Graph
 			return Math.Max(0, end - range);
 		}
 
-		private void DrawCrossHair(Graphics graphics, Rectangle plotArea, int left, int range)
-		{
-			if (this.currentState != PlotterState.Stopped || !plotArea.Contains(this.mouseHoverCoordinates))
-			{
-				return;
-			}
-			int x = this.mouseHoverCoordinates.X;
-			using (Pen pen = new Pen(Color.DimGray))
-			{
-				graphics.DrawLine(pen, x, plotArea.Top, x, plotArea.Bottom);
-			}
-
-			float time = left + (float)(x - plotArea.Left) * range / plotArea.Width;
-			List<string> lines = new List<string>();
-			List<Color> colors = new List<Color>();
-			lines.Add(this.GetFormatForTime((int)time));
-			colors.Add(this.XAxisColor);
-			for (int i = 0; i < this.channelCollection.Count; i++)
-			{
-				Channel channel = this.channelCollection[i];
-				int count = channel.Points.Count;
-				if (!channel.Enabled || count == 0) continue;
-				int index = Math.Min(count - 1, this.FindIndex(channel, count, time));
-				HcsPoints point = channel.Points[index] as HcsPoints;
-				HcsPoints before = index > 0 ? channel.Points[index - 1] as HcsPoints : null;
-				if (before != null && point != null && time - before.X < point.X - time) point = before;
-				if (point == null) continue;
-				lines.Add(channel.YAxisName + ": " + this.FormatValue(i, point));
-				colors.Add(channel.ChannelColor);
-			}
-
-			int lineHeight = this.Font.Height;
-			int boxWidth = 0;
-			foreach (string line in lines)
-			{
-				boxWidth = Math.Max(boxWidth, (int)graphics.MeasureString(line, this.Font).Width + 6);
-			}
-			int boxX = (x + boxWidth + 4 > plotArea.Right) ? x - boxWidth - 4 : x + 4;
-			Rectangle box = new Rectangle(boxX, plotArea.Top + 4, boxWidth, lineHeight * lines.Count + 4);
-			using (Brush fill = new SolidBrush(Color.FromArgb(220, Color.White)))
-			using (Pen border = new Pen(this.GridlineColor))
-			{
-				graphics.FillRectangle(fill, box);
-				graphics.DrawRectangle(border, box);
-			}
-			for (int k = 0; k < lines.Count; k++)
-			{
-				using (Brush brush = new SolidBrush(colors[k]))
-				{
-					graphics.DrawString(lines[k], this.Font, brush, box.Left + 3, box.Top + 2 + k * lineHeight);
-				}
-			}
-		}
-
-		/// <summary>
-		/// A value as the readout shows it: analog with the decimals and unit of its axis, digital
-		/// as 0/1 with the error number if there is one.
-		/// </summary>
-		private string FormatValue(int index, HcsPoints point)
-		{
-			if (this.IsDigital(index))
-			{
-				return point.Y.ToString("0", CultureInfo.CurrentCulture) + (point.ErrorNumber != 0 ? " (E" + point.ErrorNumber.ToString(CultureInfo.InvariantCulture) + ")" : "");
-			}
-			if (this.cData != null && this.cData.ChannelItems != null && this.cData.axisItems != null && index < this.cData.ChannelItems.Length)
-			{
-				YAxisItem axis = this.cData.axisItems[this.cData.ChannelItems[index].yAxis];
-				return string.Format("{0:F" + axis.decimals.ToString(CultureInfo.InvariantCulture) + "}", point.Y) + " " + axis.unit;
-			}
-			return string.Format(this.ValueFormat, point.Y);
-		}
-
 		/// <summary>
 		/// Formats a time in ms by TimeDisplayStyle; Smart uses seconds from a 10 s window on.
 		/// </summary>
@@ -778,22 +674,6 @@ namespace DormeVex.Forms.Graph
 		{
 			this.leftDisplayLimit = e.NewValue;
 			this.RefreshDisplay();
-		}
-
-		private void Plotter_MouseMove(object sender, MouseEventArgs e)
-		{
-			if (this.currentState != PlotterState.Stopped)
-			{
-				return;
-			}
-			this.mouseHoverCoordinates = e.Location;
-			this.RefreshDisplay();
-		}
-
-		private void Plotter_MouseLeave(object sender, EventArgs e)
-		{
-			this.mouseHoverCoordinates = new Point(-1, -1);
-			this.Invalidate();
 		}
 	}
 }

@@ -122,7 +122,7 @@ namespace DormeVex.Forms.Graph
 				if (axis < 0)
 				{
 					axis = axes.Count;
-					axes.Add(NewAxis(this.cData.yAxisString(axis), -10, 10, unit, true, 2));
+					axes.Add(NewAxis(this.cData.yAxisString(axis), this.cData.MonitorMin(i), this.cData.MonitorMax(i), unit, true, 2));
 				}
 				channels.Add(NewChannel(i, items[i], DefaultColors[i % DefaultColors.Length], i, unit, axis, i < 4, ChannelStyle.Analog));
 			}
@@ -286,13 +286,14 @@ namespace DormeVex.Forms.Graph
 			{
 				ChannelItem changed = this.cData.ChannelItems[(int)checkedArgs.Item.Tag];
 				changed.visible = checkedArgs.Item.Checked;
+				this.FillPlotterChannels();
 				if (changed.visible && this.CountVisibleAxes() > AxisLineMax())
 				{
 					changed.visible = false;
 					// The box is reset after its check event has finished.
 					this.BeginInvoke(new MethodInvoker(delegate { this.FillList(); this.ShowTooManyAxes(); }));
+					this.FillPlotterChannels();
 				}
-				this.FillPlotterChannels();
 			}
 			else
 			{
@@ -398,15 +399,7 @@ namespace DormeVex.Forms.Graph
 		/// </summary>
 		public int CountVisibleAxes()
 		{
-			List<int> axes = new List<int>();
-			if (this.cData.ChannelItems != null)
-			{
-				foreach (ChannelItem item in this.cData.ChannelItems)
-				{
-					if (item.visible && item.channelStyle == ChannelStyle.Analog && !axes.Contains(item.yAxis)) axes.Add(item.yAxis);
-				}
-			}
-			return axes.Count;
+			return this.plotter.axisLineXandY.VisibleAxes().Count;
 		}
 
 		public void ShowTooManyAxes()
