@@ -163,11 +163,14 @@ namespace DormeVex.Tests
                 app.UiAnswering(() => Form.MI_New_Click(null, null), Press(DialogResult.Yes));
                 app.Ui(() => { Assert.Equal("DMA-3", Form.cBFilter.Text); Assert.Equal("10,00a", Form.cBVersion.Text); });
             }
-            finally
-            {
-                File.Delete(Path.Combine(app.ExeDir, type + ".DET"));
-                File.Delete(Path.Combine(app.ExeDir, "Data", type + ".dat"));
-            }
+            finally { RemoveRegistered(type); }
+        }
+
+        // the files that registering a new device writes (its type without '*')
+        private void RemoveRegistered(string type)
+        {
+            File.Delete(Path.Combine(app.ExeDir, type.Replace("*", "") + ".DET"));
+            File.Delete(Path.Combine(app.ExeDir, "Data", type.Replace("*", "") + ".dat"));
         }
 
         [Fact]
@@ -189,8 +192,7 @@ namespace DormeVex.Tests
             finally
             {
                 app.Ui(() => Data.Simulate = false);
-                File.Delete(Path.Combine(app.ExeDir, type.Replace("*", "") + ".DET"));
-                File.Delete(Path.Combine(app.ExeDir, "Data", type.Replace("*", "") + ".dat"));
+                RemoveRegistered(type);
             }
         }
 
