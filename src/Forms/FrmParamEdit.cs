@@ -1009,10 +1009,11 @@ namespace DormeVex.Forms
 			{
 				if (e.Shift)
 				{
-					// Shift+Enter formats the text, sends it to the device, then confirms; plain
-					// Enter only confirms.
+					// Shift+Enter formats the text, sends it to the device through the Download
+					// button (as its click does, so not while the value is refused), then confirms;
+					// plain Enter only confirms.
 					tBValue_Leave(null, null);
-					btnDownload_Click(null, null);
+					btnDownload.PerformClick();
 					btnOk.PerformClick();
 				}
 				else

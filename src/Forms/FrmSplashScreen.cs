@@ -265,10 +265,11 @@ namespace DormeVex.Forms
 				// Ausblenden
 				double f = (now - fadeOutStart) / (double)FADE_OUT_MS;
 				// The form closes only when the fade-out is complete; Close ends Application.Run
-				// on the splash thread.
+				// on the splash thread. A form that a modal dialog keeps disabled ignores Close
+				// (Mono), so the timer goes on and the next tick tries again; Dispose stops it
+				// once Close has taken effect.
 				if (f >= 1.0)
 				{
-					timer.Stop();
 					Close();
 					return;
 				}

@@ -1225,8 +1225,8 @@ namespace DormeVex.Forms
             int currOszTimeValue = 0;
             Boolean ok = false;
 
-            // AutoReset is on, so the timer is switched off first to stop a second Elapsed from
-            // overlapping a slow device read; it is switched on again only in the finally.
+            // AutoReset is off, so each Elapsed runs one cycle; the timer is switched off here as
+            // well and switched on again only in the finally, which starts the next cycle.
             plotterTimer.Enabled = false;
             //Don't do anything if plotter is stopped
             if (plotter.CurrentState == DormeVex.Forms.Graph.Plotter.PlotterState.Stopped)

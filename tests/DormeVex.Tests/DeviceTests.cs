@@ -158,6 +158,8 @@ namespace DormeVex.Tests
                     Assert.Equal("5.000", Value("C1.01"));
                     Assert.Equal("10.0", Value("C1.03"));
                     Assert.Equal("0.0100", Value("C1.05"));
+                    // its display values D1.01..D1.05, which the monitor shows
+                    Assert.Equal(5, Data.MonitorItems().Length);
                 });
                 Assert.True(File.Exists(Path.Combine(app.ExeDir, type + ".DET")));
                 app.UiAnswering(() => Form.MI_New_Click(null, null), Press(DialogResult.Yes));
@@ -187,6 +189,7 @@ namespace DormeVex.Tests
                     Assert.StartsWith("DLVDT-", type);
                     Assert.Equal("5.000", Value("C1.01"));
                     Assert.Equal("10.0", Value("C1.03"));
+                    Assert.Equal(2, Data.MonitorItems().Length);
                 });
             }
             finally

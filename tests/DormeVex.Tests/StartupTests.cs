@@ -120,18 +120,24 @@ namespace DormeVex.Tests
         [Fact]
         public void ReturnInTheValueBoxEndsTheEditorAndAnOutOfRangeValueIsRefused()
         {
-            // typed, then Return, as the value box's key handlers get it
-            Func<string, Action<Form>> typeReturn = text => f =>
+            // typed, then Return (with Shift: also sent), as the value box's key handlers get it
+            Func<string, Keys, Action<Form>> typeReturn = (text, keys) => f =>
             {
                 TextBox box = Field<TextBox>(f, "tBValue");
                 box.Text = text;
                 Call(f, "tBValue_KeyUp", box, new KeyEventArgs(Keys.D0));
-                Call(f, "tBValue_KeyDown", box, new KeyEventArgs(Keys.Return));
+                Call(f, "tBValue_KeyDown", box, new KeyEventArgs(keys));
             };
-            app.EditRow("C1.01", typeReturn("7.500"));
+            app.EditRow("C1.01", typeReturn("7.500", Keys.Return));
             app.Ui(() => { Assert.Equal("7.500", Value("C1.01")); Assert.True(Form.Enabled); });
-            // C1.01 ranges 0..10: Return leaves 12.000 in the editor, which Cancel then ends
-            app.EditRow("C1.01", f => { typeReturn("12.000")(f); Assert.True(f.Visible); Field<Button>(f, "btnCancel").PerformClick(); });
+            // C1.01 ranges 0..10: Return and Shift+Return leave 12.000 in the editor, which Cancel then ends
+            app.EditRow("C1.01", f =>
+            {
+                typeReturn("12.000", Keys.Return)(f);
+                typeReturn("12.000", Keys.Return | Keys.Shift)(f);
+                Assert.True(f.Visible);
+                Field<Button>(f, "btnCancel").PerformClick();
+            });
             app.Ui(() => { Assert.Equal("7.500", ListValue("C1.01")); Assert.True(Form.Enabled); });
         }
 
