@@ -309,8 +309,10 @@ class Device:
         self.send(EOL.join(lines) + EOL)
         self.state = "info_key"
 
-    def scope_line(self, head):
-        t, now = time.time() - self.scope["start"], time.time() - self.t0
+    def scope_line(self, head, due=None):
+        """due: the sample time the line stands for (a streamed line); a read takes the present."""
+        due = due or time.time()
+        t, now = due - self.scope["start"], due - self.t0
         fill = " " if self.oszimode == 2 else ""      # OsziMode 2: the program drops each value's last character
         vals = []
         for i in self.scope["ids"]:
@@ -409,7 +411,7 @@ class Device:
                 self.scope = None        # no keep-alive any more: stop streaming
                 return
             while sc["next"] <= now:
-                self.send(" " + self.scope_line("a") + "\r\n")
+                self.send(" " + self.scope_line("a", sc["next"]) + "\r\n")
                 sc["next"] += sc["rate"] / 1000.0
                 if now - sc["next"] > 1.0:
                     sc["next"] = now

@@ -72,7 +72,7 @@ namespace DormeVex.Tests
         }
 
         [Fact]
-        public void MonitorLampsAndValueFollowTheDevice()
+        public void MonitorLampsAndValuesFollowTheDeviceAsTheListShowsThem()
         {
             standIn = new StandIn(app, Tty, "");
             FrmMonitor monitor = app.Data.dlgFrmMonitor;
@@ -89,6 +89,17 @@ namespace DormeVex.Tests
                 string next = state();
                 Assert.NotEqual(first.Split('|')[0], next.Split('|')[0]);
                 Assert.NotEqual(first.Split('|')[1], next.Split('|')[1]);
+
+                // D1.03 and D1.05 show the device's answer as the parameter list formats it.
+                ComboBox shownItem = Field<ComboBox>(monitor, "cBDisplayValue");
+                foreach (string name in new[] { "D1.03", "D1.05" })
+                {
+                    string format = app.Ui(() => app.Data.monitorFormats[shownItem.SelectedIndex = Array.FindIndex(app.Data.MonitorItems(), i => i.StartsWith(name))]);
+                    string[] read = { "NC", null };     // "NC" while a read is under way
+                    for (end = DateTime.Now.AddSeconds(4); DateTime.Now < end && (read[0] == "NC" || app.Data.FormatReceiveValueDAC_DMA(read[0], format) != read[1]); Thread.Sleep(300))
+                        read = app.Ui(() => new[] { Field<string>(monitor, "DisplayValue"), Field<Label>(monitor, "lbValue").Text });
+                    Assert.Equal(app.Data.FormatReceiveValueDAC_DMA(read[0], format), read[1]);
+                }
             }
             finally { app.Ui(() => Call(app.Form, "MI_Monitor_Click", null, EventArgs.Empty)); }
         }

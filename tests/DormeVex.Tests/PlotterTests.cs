@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -340,17 +341,36 @@ namespace DormeVex.Tests
         }
 
         [Fact]
-        public void LiveRunAtASampleTimeOfHalfASecondGoesOn()
+        public void LiveRunAtASampleTimeOfHalfASecondGoesOnAndPlotsTheTemperatureAsTheMonitorShowsIt()
         {
             WithLiveOscilloscope(() =>
             {
-                StartLive(500);
-                Thread.Sleep(3000);
-                app.Ui(() =>
+                app.Ui(() => app.Form.DigitalDisplayShow());
+                try
                 {
-                    Assert.Equal(Plotter.PlotterState.Running, Pf.plotter.CurrentState);
-                    Assert.True(Pf.plotter.ActiveChannel.Points.Count >= 4);
-                });
+                    StartLive(500);
+                    Thread.Sleep(3000);
+                    app.Ui(() =>
+                    {
+                        Assert.Equal(Plotter.PlotterState.Running, Pf.plotter.CurrentState);
+                        Assert.True(Pf.plotter.ActiveChannel.Points.Count >= 4);
+                        Pf.buttonStop_Click(null, null);
+                    });
+                    Thread.Sleep(1000);
+                    app.Ui(() =>
+                    {
+                        // D1.04 (format 40, 0 … 100 °C) is plotted and shown in the multimeter as
+                        // the monitor shows it: the device's whole number, not a tenth of it.
+                        int k = Array.FindIndex(app.Data.ChannelItems, c => c.name.StartsWith("D1.04"));
+                        Hashtable points = Pf.plotter.Channels[k].Points;
+                        float[] plotted = points.Values.Cast<HcsPoints>().Select(p => p.Y).ToArray();
+                        Assert.All(plotted, y => Assert.Equal(Math.Round(y), y, 3));
+                        Assert.InRange(plotted.Max(), 10.5, 100);
+                        string shown = string.Format("{0:F" + app.Data.axisItems[app.Data.ChannelItems[k].yAxis].decimals + "}", ((HcsPoints)points[points.Count - 1]).Y);
+                        Assert.Equal(shown, Pf.digitalDisplay.Display4.Controls[0].Text);
+                    });
+                }
+                finally { app.Ui(() => app.Form.DigitalDisplayHide()); }
             });
         }
 }

@@ -77,16 +77,15 @@ namespace DormeVex.Forms.Graph
 		public ChannelCursor ChannelCursor { get; private set; }
 
 		/// <summary>
-		/// The last value read. Setting it appends a point at TotalTimeElapsed. A digital error
-		/// value carries the error number above bit 15: the low word is the plotted value, the
-		/// rest goes into ErrorNumber.
+		/// The last value read, as the channel plots it. Setting it appends a point at
+		/// TotalTimeElapsed. A digital error value carries the error number above bit 15: the low
+		/// word is the plotted value, the rest goes into ErrorNumber.
 		/// </summary>
 		public double CurrentValue
 		{
 			get { return this.currentValue; }
 			set
 			{
-				this.currentValue = value;
 				float deviceValue = (float)value;
 				int errorNumber = 0;
 				if (value >= 0x10000)
@@ -95,7 +94,8 @@ namespace DormeVex.Forms.Graph
 					errorNumber = (int)(word >> 16);
 					deviceValue = word & 0xFFFF;
 				}
-				this.points.Add(this.points.Count, new HcsPoints(this.TotalTimeElapsed, this.DeviceToDisplayValue(deviceValue), deviceValue, errorNumber));
+				this.currentValue = this.DeviceToDisplayValue(deviceValue);
+				this.points.Add(this.points.Count, new HcsPoints(this.TotalTimeElapsed, (float)this.currentValue, deviceValue, errorNumber));
 			}
 		}
 

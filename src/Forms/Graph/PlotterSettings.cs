@@ -124,7 +124,15 @@ namespace DormeVex.Forms.Graph
 					axis = axes.Count;
 					axes.Add(NewAxis(this.cData.yAxisString(axis), this.cData.MonitorMin(i), this.cData.MonitorMax(i), unit, true, 2));
 				}
-				channels.Add(NewChannel(i, items[i], DefaultColors[i % DefaultColors.Length], i, unit, axis, i < 4, ChannelStyle.Analog));
+				ChannelItem channel = NewChannel(i, items[i], DefaultColors[i % DefaultColors.Length], i, unit, axis, i < 4, ChannelStyle.Analog);
+				// These formats reach the oscilloscope as raw / max * 10 (ComManager.ReadOsziValues):
+				// output = max plots them as the monitor shows them.
+				int format = Convert.ToInt32(this.cData.monitorFormats[i]);
+				if (format == 0 || format == 17 || format == 21 || format == 40 || format == 42)
+				{
+					channel.output = this.cData.MonitorMax(i);
+				}
+				channels.Add(channel);
 			}
 			if (this.cData.dC.count > 0)
 			{
