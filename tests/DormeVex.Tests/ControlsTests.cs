@@ -96,7 +96,9 @@ namespace DormeVex.Tests
                 {
                     string format = app.Ui(() => app.Data.monitorFormats[shownItem.SelectedIndex = Array.FindIndex(app.Data.MonitorItems(), i => i.StartsWith(name))]);
                     string[] read = { "NC", null };     // "NC" while a read is under way
-                    for (end = DateTime.Now.AddSeconds(4); DateTime.Now < end && (read[0] == "NC" || app.Data.FormatReceiveValueDAC_DMA(read[0], format) != read[1]); Thread.Sleep(300))
+                    // the first reads may still be the previous item's answer, which this format may not take
+                    Func<bool> agree = () => { try { return read[0] != "NC" && app.Data.FormatReceiveValueDAC_DMA(read[0], format) == read[1]; } catch (FormatException) { return false; } };
+                    for (end = DateTime.Now.AddSeconds(4); DateTime.Now < end && !agree(); Thread.Sleep(300))
                         read = app.Ui(() => new[] { Field<string>(monitor, "DisplayValue"), Field<Label>(monitor, "lbValue").Text });
                     Assert.Equal(app.Data.FormatReceiveValueDAC_DMA(read[0], format), read[1]);
                 }
