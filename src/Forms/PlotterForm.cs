@@ -2558,8 +2558,9 @@ namespace DormeVex.Forms
 
             imageToPrint = new Bitmap(this.Width, this.Height);
             // The pause lets the print dialog vanish before the screen region of the form is
-            // copied.
-            using (Graphics g = Graphics.FromImage(imageToPrint)) { System.Threading.Thread.Sleep(300); g.CopyFromScreen(this.Location, new Point(0, 0), this.Size); }
+            // copied; only the part of the form that lies on its screen is copied, to the same place.
+            Rectangle onScreen = Rectangle.Intersect(new Rectangle(this.Location, this.Size), Screen.FromControl(this).Bounds);
+            using (Graphics g = Graphics.FromImage(imageToPrint)) { System.Threading.Thread.Sleep(300); g.CopyFromScreen(onScreen.Location, new Point(onScreen.X - this.Left, onScreen.Y - this.Top), onScreen.Size); }
 
             return pd;
         }

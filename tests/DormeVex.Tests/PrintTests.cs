@@ -1,14 +1,16 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using DormeVex.Forms;
 using Xunit;
 
 namespace DormeVex.Tests
 {
-    // File -> Print through PrintSupport to the CUPS PDF printer (scripts/printer.sh), read back with pdftotext.
+    // File -> Print (PrintSupport) and the oscilloscope's File -> Print to the CUPS PDF printer (scripts/printer.sh), read back with pdftotext.
     [Collection("App")]
     public class PrintTests
     {
@@ -22,13 +24,12 @@ namespace DormeVex.Tests
             return Path.Combine(line.Split(':')[5], "PDF");
         }
 
-        [Fact]
-        public void FilePrintWritesTheParameterListWithDescription()
+        // Runs print and returns the text of the PDF that it writes.
+        private static string Printed(Action print)
         {
             string dir = PdfDir();
             string[] before = Directory.Exists(dir) ? Directory.GetFiles(dir, "*.pdf") : new string[0];
-            app.UiAnswering(() => AppFixture.Call(app.Form, "MI_Print_Click", null, EventArgs.Empty),
-                f => f.AcceptButton.PerformClick(), AppFixture.Press(DialogResult.Yes));
+            print();
             string pdf = null;
             for (int i = 0; i < 60 && pdf == null; i++)
             {
@@ -40,9 +41,33 @@ namespace DormeVex.Tests
             Process p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
             string text = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            return text;
+        }
+
+        [Fact]
+        public void FilePrintWritesTheParameterListWithDescription()
+        {
+            string text = Printed(() => app.UiAnswering(() => AppFixture.Call(app.Form, "MI_Print_Click", null, EventArgs.Empty),
+                f => f.AcceptButton.PerformClick(), AppFixture.Press(DialogResult.Yes)));
             Assert.Contains("C1.01", text);
             Assert.Contains("5.000", text);
             Assert.Contains("Description", text);
+        }
+
+        // The oscilloscope's File -> Print copies its window from the screen; here the window reaches
+        // past the screen's lower edge, as it does where the program puts it after a few dialogs.
+        [Fact]
+        public void OscilloscopePrintWritesTheDeviceLineWhenTheWindowReachesPastTheScreen()
+        {
+            PlotterForm pf = app.Data.dlgPlotterForm;
+            app.Ui(() => { pf.Show(); pf.Location = new Point(154, Screen.FromControl(pf).Bounds.Bottom - pf.Height / 2); });
+            try
+            {
+                string text = Printed(() => app.UiAnswering(() => AppFixture.Call(pf, "MI_Print_Click", null, EventArgs.Empty),
+                    f => f.AcceptButton.PerformClick(), AppFixture.Press(DialogResult.Cancel)));
+                Assert.Contains(app.Data.Type + " V " + app.Data.Version, text);
+            }
+            finally { app.Ui(() => pf.Hide()); }
         }
     }
 }
