@@ -375,8 +375,18 @@ namespace DormeVex.Data
             catch (Exception)
             {
                 // Any failure while reading or parsing ends up here. The port is set to COM1 and
-                // the config is written from the current values.
+                // the config is written from the current values, with defaults for unusable lines.
                 cData.ComPort = "COM1";
+                oszi = OrDefault(oszi, OSZI);
+                epcError = OrDefault(epcError, EPCERROR);
+                epcDelete = OrDefault(epcDelete, EPCDELETE);
+                suspendMessages = OrDefault(suspendMessages, SUSPEND_E20_CX09_MESSAGES);
+                production = OrDefault(production, PRODUCTION);
+                decmonitor = OrDefault(decmonitor, DECMONITOR);
+                pwMirror = StripPrefix(pwMirror, PWMIRROR);
+                addLanguages = StripPrefix(addLanguages, ADDLANGUAGES);
+                patchDac5 = StripPrefix(patchDac5, DAC5);
+                patchDma3 = StripPrefix(patchDma3, DMA3);
                 WriteConfig();
             }
 
@@ -477,6 +487,20 @@ namespace DormeVex.Data
             {
 
             }
+        }
+
+        private static string OrDefault(string line, string prefix)
+        {
+            return (line == null || line.IndexOf(':') < 0) ? prefix + "0" : line;
+        }
+
+        private static string StripPrefix(string value, string prefix)
+        {
+            if (value != null && value.StartsWith(prefix + ":"))
+            {
+                return value.Split(new Char[] { ':' })[1].Trim();
+            }
+            return value;
         }
     }
 }

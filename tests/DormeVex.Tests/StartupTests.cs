@@ -68,6 +68,34 @@ namespace DormeVex.Tests
             });
         }
 
+        // A first start writes the missing Application.config, and the next start takes its settings.
+        [Fact]
+        public void StartWithoutConfigWritesOneThatTheNextStartReads()
+        {
+            string[] files = { Data.GetExecPath() + "Application.config", Data.GetExecPath() + "Port.config" };
+            string[] kept = files.Select(f => File.Exists(f) ? File.ReadAllText(f) : null).ToArray();
+            string port = Data.ComPort;
+            uint timeOut = Data.HCSCOM.UiTimeOut;
+            try
+            {
+                File.Delete(files[0]);
+                app.Ui(() =>
+                {
+                    Data.HCSCOM.UiTimeOut = 321;
+                    new ApplConfig(Data).ReadConfig();
+                    Data.HCSCOM.UiTimeOut = 0;
+                    new ApplConfig(Data).ReadConfig();
+                    Assert.Equal(321u, Data.HCSCOM.UiTimeOut);
+                });
+            }
+            finally
+            {
+                for (int i = 0; i < files.Length; i++)
+                    if (kept[i] == null) File.Delete(files[i]); else File.WriteAllText(files[i], kept[i]);
+                app.Ui(() => { Data.applConfig.ReadConfig(); Data.ComPort = port; Data.HCSCOM.UiTimeOut = timeOut; });
+            }
+        }
+
         [Fact]
         public void EditingValueOnOffEnumAndGroupChangesTheDataset()
         {
