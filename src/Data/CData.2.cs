@@ -271,8 +271,7 @@ namespace DormeVex.Data
 
       for (int i = 0; i < Entry.Length; i++)
       {
-        // A blank line only shows a message and leaves that array slot null, so later code reading
-        // Entry[i] must cope with null entries.
+        // A blank line only shows a message, and its slot is dropped after the loop.
         if (lines[i + 1].Trim() == "")
         {
           MessageBox.Show("Error in file: " + fileName + "\nError after line: \n" + lines[i].Substring(0, Math.Min(60, lines[i].Length)) + " ............",
@@ -283,6 +282,7 @@ namespace DormeVex.Data
           Entry[i] = new CProjectEntry(cData, lines[i + 1]);
         }
       }
+      Entry = Array.FindAll(Entry, entry => entry != null);
       SetOpModeIndex();
     }
 

@@ -195,6 +195,20 @@ namespace DormeVex.Tests
         }
 
         [Fact]
+        public void OpenReportsABlankLineAndLoadsTheRestOfTheFile()
+        {
+            string file = TempFile(".dat");
+            app.EditRow("C1.02", TypeValue("432"));
+            app.Ui(() => Data.m_Param.WriteData(file, Data.AktKonfig.selectedKonfig, Data.AktKonfig.selectedKonfig));
+            var lines = File.ReadAllLines(file).ToList();
+            lines.Insert(lines.FindIndex(l => l.StartsWith("CID ;")) + 2, "  ");
+            File.WriteAllLines(file, lines);
+            app.NewDataset();
+            app.UiAnswering(() => Form.MI_Open_Click(null, null), ChooseFile("openFileDialog", file), Press(DialogResult.OK));
+            app.Ui(() => { Assert.Equal("432", Value("C1.02")); Assert.Equal(file, Data.FileName); });
+        }
+
+        [Fact]
         public void QuitAsksWhenUnsavedAndNoKeepsTheWindow()
         {
             app.EditRow("C1.02", TypeValue("222"));
