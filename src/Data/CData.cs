@@ -1219,9 +1219,11 @@ namespace DormeVex.Data
                         if (cEntry.Cid.value && cEntry.Cid.comId != number) // otherwise, recursion might happen
                         {
                             var cEntry1 = GetValidEntryByNumber(cEntry.Cid.comId);
-                            // Convert.ToInt16 throws on "off" or other text, and cEntry1 is null
-                            // when the controlling ComID is not found.
-                            int intVal = Convert.ToInt16(cEntry1.Value);
+                            // A value of "off" counts as 0. Convert.ToInt16 throws on other text, and
+                            // cEntry1 is null when the controlling ComID is not found.
+                            string cidValue = cEntry1.Value;
+                            if (cidValue == "off") cidValue = "0";
+                            int intVal = Convert.ToInt16(cidValue);
                             bool check = cEntry.Cid.op == Operator.equal && intVal == cEntry.Cid.compareValue
                                          || cEntry.Cid.op == Operator.greaterEqual && intVal >= cEntry.Cid.compareValue
                                          || cEntry.Cid.op == Operator.lowerEqual && intVal <= cEntry.Cid.compareValue;
