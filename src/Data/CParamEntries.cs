@@ -161,8 +161,8 @@ namespace DormeVex.Data
             Int32 tmpComID = 0;
             string tmpMin = "";
             string tmpMax = "";
-            // Units, flags and positions carry over from the previous iteration unless the
-            // komStandard lookup below sets them again; only the unit is reset for each entry.
+            // Units and flags are reset for each entry and set again by the komStandard lookup
+            // below when it finds a match.
             int itemsCount = cData.ProjectEntries.Entry.Length;
             string tmpUnit = "";
             Ctrls tmpInvisible = new Ctrls();
@@ -227,6 +227,14 @@ namespace DormeVex.Data
                     tmpMin = cData.FormatReceiveValue(Entry[p].Min, Entry[p].Format);
                     tmpMax = cData.FormatReceiveValue(Entry[p].Max, Entry[p].Format);
                     tmpUnit = "";
+                    tmpInvisible = new Ctrls();
+                    tmpCalibrate = new Ctrls();
+                    tmpDownloadall = new Ctrls();
+                    tmpNovalidation = new Ctrls();
+                    tmpCalibok = new Ctrls();
+                    tmpCalibdata = new Ctrls();
+                    tmpCalibUpload = new Ctrls();
+                    tmpCid = new Ctrls();
                     tmpValidity = "xxxxxxxxxxxxxxxx";
                 }
                 catch (Exception)
@@ -252,8 +260,7 @@ namespace DormeVex.Data
                             tmpNovalidation = projEntry.Novalidation;
                             tmpCalibok = projEntry.Calibok;
                             tmpCalibdata = projEntry.Calibdata;
-                            // Calibupload is filled from Calibdata, not from a field of its own.
-                            tmpCalibUpload = projEntry.Calibdata;
+                            tmpCalibUpload = projEntry.Calibupload;
                             tmpCid = projEntry.Cid;
                             if (tmpRow == 0 && tmpColumn == 0)
                             {
