@@ -243,7 +243,7 @@ namespace DormeVex.Data
                                 // Every line between INFOTEXT: and VERSIONTEXT: is added to info
                                 // with a "\n"; with no VERSIONTEXT: line the loop runs off the end
                                 // and the exception ends reading.
-                                while (lines[i + 2] != VERSIONTEXT)
+                                while (lines[i + 1] != VERSIONTEXT)
                                 {
                                     info += lines[i + 1] + "\n";
                                     i++;
