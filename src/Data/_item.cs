@@ -227,8 +227,8 @@ namespace DormeVex.Data
         {
             int retValue = -1;
             // Indexes AktKonfig.Entrys with this array's bounds, so both lists must be at least as
-            // long. The last entry is never checked.
-            for (int i = 0; i < (Entry.Length - 1); i++)
+            // long. Every entry is checked.
+            for (int i = 0; i < Entry.Length; i++)
             {
                 if (cData.AktKonfig.Entrys[i].Version.Split(',')[0] == cData.newDeviceVersion)
                 {
