@@ -86,7 +86,9 @@ namespace DormeVex.Forms {
 				cbAchse.Visible = false;
 			}
 			
-			cbAchse.Items.AddRange (cData.yAxisStrings());
+			if(cbAchse.Items.Count == 0) {
+				cbAchse.Items.AddRange (cData.yAxisStrings());
+			}
 			cbAchse.SelectedItem = cData.yAxisString(channelItem.yAxis);
 			lbUnitAusgang.Text = cData.axisItems[cbAchse.SelectedIndex].unit;
 
@@ -419,7 +421,12 @@ namespace DormeVex.Forms {
 			} else {
 				// The channel is saved first so that DeviceToDisplayValue uses the new offset and
 				// ranges. The plot settings are refreshed after that.
-				SetChannelItems();
+				try {
+					SetChannelItems();
+				} catch (Exception ex) {
+					MessageBox.Show(this, ex.Message, cData.translationZENMEZO.TranslateText("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return;
+				}
 				RecalculateDisplayValues();
 				cData.dlgPlotterForm.plotterSettings.PlotterSettings_CheckedChanged(null, null);
 				// The form is hidden, not closed, so it stays alive after OK.
@@ -440,15 +447,18 @@ namespace DormeVex.Forms {
 		}
 
 		private void SetChannelItems() {
+			double offset = Convert.ToDouble(tbOffset.Text);
+			double input = Convert.ToDouble(tbEingang.Text);
+			double output = Convert.ToDouble(tbAusgang.Text);
 			try {
                 double oldOutput = channelItem.output;
                 int oldAxis = channelItem.yAxis;
 				channelItem.name = tbName.Text;
 				channelItem.color = btnColor.BackColor;
 				channelItem.parameter = cBParameter.SelectedIndex;
-				channelItem.Offset = Convert.ToDouble(tbOffset.Text);
-    			channelItem.input = Convert.ToDouble(tbEingang.Text);
-				channelItem.output = Convert.ToDouble(tbAusgang.Text);
+				channelItem.Offset = offset;
+    			channelItem.input = input;
+				channelItem.output = output;
 				channelItem.yAxis = cbAchse.SelectedIndex;
 				channelItem.visible = cbVisible.Checked;
                 AdjustAxisToOutput(oldOutput, oldAxis);
