@@ -21,6 +21,7 @@ namespace DormeVex.Forms
 		private CData cData;
 		private System.Windows.Forms.Timer tTerminal;
 		private bool firmwareDownloadStart;
+		private bool clrConfirmed;
 	
 		private System.ComponentModel.IContainer components = null;
 
@@ -78,10 +79,12 @@ namespace DormeVex.Forms
 				if(!firmwareDownloadStart&&this.textBox1.Text.Contains("boot"))
 				{
 					firmwareDownloadStart = true;
+					clrConfirmed = false;
 					cData.HCSCOM.bWriteString(Convert.ToString('#'),1);
 				}
-				if(firmwareDownloadStart&&this.textBox1.Text.Contains("clr"))
+				if(firmwareDownloadStart&&!clrConfirmed&&this.textBox1.Text.Contains("clr"))
 				{
+					clrConfirmed = true;
 					cData.HCSCOM.bWriteString(Convert.ToString('y'),1);
 				}
 				if(firmwareDownloadStart && this.textBox1.Text.Contains("rec:"))
@@ -110,6 +113,8 @@ namespace DormeVex.Forms
 				cData.HCSCOM.bReadString(ref ret,(int)(10),13,null);
 			}
 			this.firmwareDownloadStart =false;
+			this.clrConfirmed = false;
+			this.textBox1.Text="";
 		}
 		#endregion FirmwareDownload
 
@@ -144,6 +149,10 @@ namespace DormeVex.Forms
 				if (components != null) 
 				{
 					components.Dispose();
+				}
+				if (tTerminal != null)
+				{
+					tTerminal.Dispose();
 				}
 			}
 			base.Dispose( disposing );
