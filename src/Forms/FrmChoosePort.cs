@@ -205,7 +205,7 @@ namespace DormeVex.Forms
 			// FrmChoosePort
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(6, 15);
-			this.CancelButton = this.btnOk;
+			this.CancelButton = this.btnCancel;
 			this.ClientSize = new System.Drawing.Size(380, 130);
 			this.ControlBox = false;
 			this.Controls.Add(this.pbWait);
