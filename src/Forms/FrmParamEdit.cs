@@ -189,8 +189,9 @@ namespace DormeVex.Forms
 					{
 						// Each text item has the form "value#label"; the part before '#' is the
 						// stored value, the part after is what the list shows. An item without '#'
-						// leaves parTxtItem[1] unset, so its entry is null.
+						// shows its value as the label.
 						parTxtItem = cData.ParComboTextItems[i].Split(new char[] { '#' });
+						if (parTxtItem.Length < 2) parTxtItem = new string[] { parTxtItem[0], parTxtItem[0] };
 						realValue = parTxtItem[0]; //Fuer den Kopiervergleich fuer Transparenz - falls off/on
 					}
 					// Items and the current value are both turned from "off"/"on" to "0"/"1"
@@ -198,9 +199,8 @@ namespace DormeVex.Forms
 					// words.
 					realValue = ConvertOnOffToNumString(realValue);
 					cData.ParValue = ConvertOnOffToNumString(cData.ParValue);
-					// Only values inside min..max get shown, but every item still goes into
-					// comboItems. comboItems stays aligned with the loop index, not with the
-					// positions in cBValue.
+					// Only values inside min..max get shown, and only those go into comboItems,
+					// so comboItems stays aligned with the positions in cBValue.
 					if ((Convert.ToInt32(realValue)) >= min &&
 					    (Convert.ToInt32(realValue)) <= max)
 					{
@@ -209,12 +209,12 @@ namespace DormeVex.Forms
 							parTxtItem[1] = i.ToString() + " = ?";
 						}
 						cBValue.Items.Add(parTxtItem[1]);
+						comboItems.Add(new ComboTextItems(Convert.ToInt32(realValue), parTxtItem[1]));
 					}
 					if (realValue == cData.ParValue)
 					{
 						cBValue.SelectedItem = parTxtItem[1];
 					}
-					comboItems.Add(new ComboTextItems(Convert.ToInt32(realValue), parTxtItem[1]));
 				}
 				this.cBValue.SelectedIndexChanged += new EventHandler(this.cBValue_SelectedIndexChanged);
 				if (!cData.ParNotEdited)
@@ -848,8 +848,8 @@ namespace DormeVex.Forms
 					}
 				}
 				// For Novalidation entries the sent value is stored and the list selection is
-				// moved to the matching comboItems entry. That index assumes that no item was left
-				// out of the list by the range check.
+				// moved to the matching comboItems entry. comboItems holds only the items shown in
+				// the list, so its index matches the list position.
 				if (entry.Novalidation.value) //EY2 und EZ3
 				{
 					entry.Value = cData.ParValue;
