@@ -224,9 +224,9 @@ namespace DormeVex.Forms
 					retVal = cData.Comm.DownloadAllValidParameters();
 				}
 			}
-			// Mirror download runs only if the parameter download succeeded, so with Parameter
-			// unchecked retVal stays false and a mirror-only selection always reports failure.
-			if(retVal && cBMirror.Checked){
+			// Mirror download runs after a successful parameter download, or on its own after
+			// initialising communication when Parameter is unchecked.
+			if(cBMirror.Checked && (cBParameter.Checked ? retVal : cData.Comm.InitComm())){
 				// MirrorData switches the same download call to mirror data; it is reset right
 				// after so later downloads fetch parameters again.
 				cData.MirrorData = true;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -103,19 +104,20 @@ namespace DormeVex.Tests
             app.NewDataset();
             Action<bool> production = on => typeof(ApplConfig).GetField("productionMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Data.applConfig, on);
             app.Ui(() => { Form.OpenFile(file); production(true); });
-            string status = null;
+            var status = new List<string>();
             try
             {
-                // the toolbar's Download opens the production form in production mode
-                app.UiAnswering(() => AppFixture.Call(Form, "toolBar_ButtonClick", null, new ToolStripItemClickedEventArgs(Form.TB_DOWNLOAD)),
-                    f => f.BeginInvoke((Action)(() =>
-                    {
-                        Field<CheckBox>(f, "cBParameter").Checked = true;
-                        Field<CheckBox>(f, "cBMirror").Checked = false;
-                        Field<Button>(f, "btnDownload").PerformClick();
-                        status = Field<Label>(f, "lBStatus").Text;
-                        Field<Button>(f, "btnCancel").PerformClick();
-                    })), Press(DialogResult.Yes));
+                // the toolbar's Download opens the production form in production mode; parameters, then the mirror alone
+                foreach (bool parameter in new[] { true, false })
+                    app.UiAnswering(() => AppFixture.Call(Form, "toolBar_ButtonClick", null, new ToolStripItemClickedEventArgs(Form.TB_DOWNLOAD)),
+                        f => f.BeginInvoke((Action)(() =>
+                        {
+                            Field<CheckBox>(f, "cBParameter").Checked = parameter;
+                            Field<CheckBox>(f, "cBMirror").Checked = !parameter;
+                            Field<Button>(f, "btnDownload").PerformClick();
+                            status.Add(Field<Label>(f, "lBStatus").Text);
+                            Field<Button>(f, "btnCancel").PerformClick();
+                        })), Press(DialogResult.Yes));
             }
             finally
             {
@@ -123,7 +125,8 @@ namespace DormeVex.Tests
                 app.Ui(() => { production(false); Data.defaultFile = true; });
                 File.Delete(file);
             }
-            Assert.StartsWith("Laden erfolgreich", status);
+            Assert.All(status, s => Assert.StartsWith("Laden erfolgreich", s));
+            Assert.Equal(2, status.Count);
             SetValue("C1.02", "1");
             app.UiAnswering(() => Call("MI_Upload_Click"));
             app.Ui(() => Assert.Equal("555", Value("C1.02")));
