@@ -36,13 +36,13 @@ namespace DormeVex.Forms.Graph
         {
             if (value != null)
             {
-                // Membership is checked by Contains, but the entry removed is the first whose
-                // YAxisName matches, which may be another channel with that name.
+                // Membership is checked by Contains, and the entry removed is the first one
+                // equal to the given channel.
                 if (!List.Contains(value))
                     throw new ArgumentException();
 
                 for (int count = 0; count < List.Count; count++)
-                    if (((Channel)List[count]).YAxisName == value.YAxisName)
+                    if (value.Equals(List[count]))
                     {
                         List.RemoveAt(count);
                         return;
