@@ -568,6 +568,8 @@ namespace DormeVex.Forms.Graph
 			}
 			this.currentState = PlotterState.Reset;
 			this.leftDisplayLimit = 0;
+			this.changeActivated = false;
+			this.indexChangeing = -1;
 			foreach (Channel channel in this.Channels)
 			{
 				channel.Points.Clear();
