@@ -272,9 +272,9 @@ namespace DormeVex.Print
             string _line = "";
             for (int j = 0; j < splitline.Length; j++)
             {
-              // Keeps description lines below 90 characters. A word that does not fit is retried
-              // on a fresh line.
-              if (_line.Length + splitline[j].Length < 90)
+              // Keeps description lines below 90 characters unless one word alone is longer. A
+              // word that does not fit is retried on a fresh line.
+              if (_line.Length + splitline[j].Length < 90 || _line.Length == 0)
               {
                 _line = _line + splitline[j] + " ";
                 if (j == splitline.Length - 1)

@@ -44,14 +44,24 @@ namespace DormeVex.Tests
             return text;
         }
 
+        // The description holds a word longer than a printed line.
         [Fact]
         public void FilePrintWritesTheParameterListWithDescription()
         {
-            string text = Printed(() => app.UiAnswering(() => AppFixture.Call(app.Form, "MI_Print_Click", null, EventArgs.Empty),
-                f => f.AcceptButton.PerformClick(), AppFixture.Press(DialogResult.Yes)));
-            Assert.Contains("C1.01", text);
-            Assert.Contains("5.000", text);
-            Assert.Contains("Description", text);
+            string word = new string('x', 95);
+            string description = null;
+            app.Ui(() => { description = app.Form.tB_Description.Text; app.Form.tB_Description.Text = "Wiring: " + word; });
+            try
+            {
+                string text = Printed(() => app.UiAnswering(() => AppFixture.Call(app.Form, "MI_Print_Click", null, EventArgs.Empty),
+                    f => f.AcceptButton.PerformClick(), AppFixture.Press(DialogResult.Yes)));
+                Assert.Contains("C1.01", text);
+                Assert.Contains("5.000", text);
+                Assert.Contains("Description", text);
+                Assert.Contains("Wiring:", text);
+                Assert.Contains(word.Substring(0, 60), text);
+            }
+            finally { app.Ui(() => app.Form.tB_Description.Text = description); }
         }
 
         // The oscilloscope's File -> Print copies its window from the screen; here the window reaches
