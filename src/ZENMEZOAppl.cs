@@ -2351,9 +2351,9 @@ namespace DormeVex
                             {
                                 postfix = "_new";
                             }
-                            // The name is cut at the first dot, so a dot inside a folder name also
-                            // shortens the path.
-                            cData.FileName = openFileDialog.FileName.Split(new Char[] { '.' })[0] + postfix + ".dat"; 
+                            // Only the extension of the file name is removed before the suffix is
+                            // added.
+                            cData.FileName = Path.ChangeExtension(openFileDialog.FileName, null) + postfix + ".dat"; 
 
                             cData.AktKonfig.Entrys[0] = newConfig;
                             cData.AktKonfig.Entrys[0].projectItems = newConfig.projectItems;
@@ -3013,10 +3013,9 @@ namespace DormeVex
                     cData.m_Param.WriteData(cData.FileName, cData.AktKonfig.selectedKonfig, cData.AktKonfig.selectedKonfig);
                     cData.applConfig.WriteConfig();
                     cData.zenmezoAppl.SetStatusBar();
+                    cData.storeNecessary = false;
                 }
             }
-            // The change flag is cleared even if Save As is cancelled or overwriting is declined.
-            cData.storeNecessary = false;
         }
 
         private void MI_Print_Click(object sender, EventArgs e)

@@ -189,6 +189,9 @@ namespace DormeVex.Tests
             app.Ui(() => Assert.Equal(file, Data.FileName));
             app.EditRow("C1.02", TypeValue("654"));
             app.UiAnswering(() => Form.MI_Save_Click(null, null), Press(DialogResult.Yes));
+            app.EditRow("C1.02", TypeValue("987"));
+            app.UiAnswering(() => Form.MI_Save_Click(null, null), Press(DialogResult.No));
+            app.Ui(() => Assert.True(Data.storeNecessary));
             app.EditRow("C1.02", TypeValue("999"));
             app.UiAnswering(() => Form.MI_Open_Click(null, null), ChooseFile("openFileDialog", file));
             app.Ui(() => { Assert.Equal("654", Value("C1.02")); Assert.Equal(file, Data.FileName); });
