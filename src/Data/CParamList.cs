@@ -472,7 +472,8 @@ namespace DormeVex.Data
                             string[] list = cData.ParComboTextItems[i].Split('#');
                             // A combo entry matches only when its text ends in " A". The displayed
                             // value drops the first 3 characters and the " A", and the item's unit
-                            // is set to "A".
+                            // is set to "A". An item without '#' has no text and never matches.
+                            if (list.Length < 2) continue;
                             int pos = list[1].IndexOf(" A");
                             if(list[0].Trim() == tmpValue && pos == list[1].Length - 2)
                             {
