@@ -1626,21 +1626,21 @@ namespace DormeVex.Com
                             }
                         }
 
-                        double d = (double)iVal / (double)16383 * scVal;
+                        double d = (double)iVal / 16383 * scVal;
                         string sVal = "0.0";
                         if (entry.Format == "10")
                         {
-                            d *= (double)1000;
+                            d *= 1000;
                             sVal = String.Format("{0:F0}", d);
                         }
                         if (entry.Format == "11")
                         {
-                            d *= (double)100;
+                            d *= 100;
                             sVal = String.Format("{0:F1}", d);
                         }
                         if (entry.Format == "12" || entry.Format == "20")
                         {
-                            d *= (double)10;
+                            d *= 10;
                             sVal = String.Format("{0:F2}", d);
                         }
                         if (entry.Format == "13" || entry.Format == "18" || entry.Format == "19")
@@ -1661,19 +1661,19 @@ namespace DormeVex.Com
                         }
                         if (entry.Format == "41" || entry.Format == "1")
                         {
-                            sVal = String.Format("{0:F1}", (double)iVal / (double)10);
+                            sVal = String.Format("{0:F1}", (double)iVal / 10);
                         }
                         if (entry.Format == "42" || entry.Format == "2")
                         {
-                            sVal = String.Format("{0:F2}", (double)iVal / (double)100);
+                            sVal = String.Format("{0:F2}", (double)iVal / 100);
                         }
                         if (entry.Format == "43" || entry.Format == "3")
                         {
-                            sVal = String.Format("{0:F3}", (double)iVal / (double)1000);
+                            sVal = String.Format("{0:F3}", (double)iVal / 1000);
                         }
                         if (entry.Format == "44" || entry.Format == "4")
                         {
-                            sVal = String.Format("{0:F4}", (double)iVal / (double)10000);
+                            sVal = String.Format("{0:F4}", (double)iVal / 10000);
                         }
                         entry.Value = sVal;
 
@@ -2097,17 +2097,17 @@ namespace DormeVex.Com
                                 else if (sampleFormat == 0 || sampleFormat == 17 || sampleFormat == 21 || sampleFormat == 40 || sampleFormat == 42)
                                 {
                                     double dMax = Convert.ToInt32(cData.monitorMax[plotter.Channels[loop].SelectedValue]);
-                                    values[dataIndex++] = (double)((double)Convert.ToDouble(sVal) / dMax * scalingValues[loop]);
+                                    values[dataIndex++] = Convert.ToDouble(sVal) / dMax * scalingValues[loop];
                                 }
                                 else
                                 {
                                     if (sampleFormat < 40)
                                     {
-                                        values[dataIndex++] = (double)((double)Convert.ToDouble(sVal) / (double)16383 * scalingValues[loop]);
+                                        values[dataIndex++] = Convert.ToDouble(sVal) / 16383 * scalingValues[loop];
                                     }
                                     else
                                     {
-                                        values[dataIndex++] = (double)((double)Convert.ToDouble(sVal) / (double)1000);
+                                        values[dataIndex++] = Convert.ToDouble(sVal) / 1000;
                                     }
                                 }
                             }
