@@ -44,10 +44,10 @@ namespace DormeVex.Data
         public string pwMirror = null;
         private const string ADDLANGUAGES = "ADDLANGUAGES";		// Weitere Sprachen e.g. Espanol=espanol.lng;English=english.lng
 
-		private const string NEWDEVICES = "NEWDEVICES:";					// 21.04.15 #217
+		private const string NEWDEVICES = "NEWDEVICES:";
 		public const string NEWDEVICES_DEFAULT = "DMA-3;DAC-5;DAP-2";
 
-		private const string BOOTPW = "BOOTPW:";								// #147
+		private const string BOOTPW = "BOOTPW:";
 
 		private int waitTime = 0;
         public string[] productionModeEditItems = null;
@@ -390,7 +390,7 @@ namespace DormeVex.Data
                 WriteConfig();
             }
 
-            // 10.10.2013 #171 Port-File einlesen
+            // Port-File einlesen
             try
             {
                 // The separate port file, when readable, overrides the port from the main config.
@@ -471,7 +471,7 @@ namespace DormeVex.Data
                                         MessageBoxIcon.Stop);
             }
 
-            // 10.10.2013 #171 Port-File schreiben
+            // Port-File schreiben
             try
             {
                 // The port is also stored on its own, in the same "PORT:" form that the reader
