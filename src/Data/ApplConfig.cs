@@ -191,7 +191,7 @@ namespace DormeVex.Data
                             epcErrorVisible = true;
                             // A letter becomes a level counted from 'A', case-insensitive. For
                             // example "EPCERROR:a" gives 1 and "EPCERROR:C" gives 3.
-                            epcErrorLevel = ((Char)strArray[1].ToUpper()[0] - 65) + 1;
+                            epcErrorLevel = (strArray[1].ToUpper()[0] - 65) + 1;
                         }
                     }
 
@@ -206,7 +206,7 @@ namespace DormeVex.Data
                         {
                             // Uses the same letter-to-level mapping as EPCERROR. Here the value
                             // "0" leaves the level at 0.
-                            epcErrorDeleteLevel = ((Char)strArray[1].ToUpper()[0] - 65) + 1;
+                            epcErrorDeleteLevel = (strArray[1].ToUpper()[0] - 65) + 1;
                         }
                     }
 
