@@ -110,7 +110,7 @@ namespace DormeVex.Forms
 			for(int i = 0; i<lines.Length;i++)
 			{
 				cData.HCSCOM.bWriteString(lines[i],0);
-				cData.HCSCOM.bReadString(ref ret,(int)(10),13,null);
+				cData.HCSCOM.bReadString(ref ret,10,13,null);
 			}
 			this.firmwareDownloadStart =false;
 			this.clrConfirmed = false;
