@@ -1819,7 +1819,7 @@ namespace DormeVex.Com
                     }
                     else
                     {
-                        send += (" " + ((double)9998).ToString()); // digital port is not part of monitorItems
+                        send += (" " + 9998.ToString()); // digital port is not part of monitorItems
                         break;
                     }
                 }
@@ -1865,7 +1865,7 @@ namespace DormeVex.Com
                     }
                     else
                     {
-                        send += (" " + ((double)9998).ToString()); // digital port is not part of monitorItems
+                        send += (" " + 9998.ToString()); // digital port is not part of monitorItems
                         break;
                     }
                 }
@@ -1905,7 +1905,7 @@ namespace DormeVex.Com
         // display name of an oscilloscope channel by its COM id
         private string OsziNameForId(string id, Plotter plotter)
         {
-            if (id == ((double)9998).ToString()) return "Digital";
+            if (id == 9998.ToString()) return "Digital";
             try
             {
                 for (int i = 0; i < plotter.Channels.Count && i < cData.ChannelItems.Length && i < cData.monitorItemsLength; i++)
