@@ -285,7 +285,7 @@ namespace DormeVex.Controls
 		{
 			bool downloaded = false;
 			Cursor.Current = Cursors.WaitCursor;
-			while (cData.OnlineRequest)
+			for (int waited = 0; cData.OnlineRequest && waited < 5000; waited += 50)
 				Thread.Sleep(50);
 			cData.OnlineRequest = true;
 			try

@@ -98,15 +98,22 @@ namespace DormeVex.Forms
 
 		#region FirmwareDownload
 		/// <summary>
-		/// Sends the file line by line and reads a reply after each line, blocking the UI thread
-		/// until done. Resetting the flag lets a later "boot" prompt start the sequence again.
+		/// Asks for the firmware file, then sends it line by line and reads a reply after each line,
+		/// blocking the UI thread until done; a cancelled choice sends nothing. Resetting the flag
+		/// lets a later "boot" prompt start the sequence again.
 		/// </summary>
 		private void StartFirmwaredownload()
 		{
 			string ret="";
-			StreamReader sr = new StreamReader("D:\\Projekte\\HCS\\Firmware\\dma2_V7509a(128).txt");
-			string txtFile = sr.ReadToEnd();
-			string[] lines = txtFile.Split('\n');
+			string[] lines = new string[0];
+			OpenFileDialog dlg = new OpenFileDialog();
+			dlg.Filter = "Firmware (*.txt)|*.txt|All files (*.*)|*.*";
+			if(dlg.ShowDialog(this) == DialogResult.OK)
+			{
+				StreamReader sr = new StreamReader(dlg.FileName);
+				string txtFile = sr.ReadToEnd();
+				lines = txtFile.Split('\n');
+			}
 			for(int i = 0; i<lines.Length;i++)
 			{
 				cData.HCSCOM.bWriteString(lines[i],0);

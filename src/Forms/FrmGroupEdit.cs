@@ -773,9 +773,9 @@ namespace DormeVex.Forms
             Cursor.Current = Cursors.WaitCursor;
             btnDownload.Enabled = false;
             btnOk.Enabled = false;
-            // Waits until no other online request is running, then claims the flag; this blocks
-            // the UI thread while waiting.
-            while (cData.OnlineRequest)
+            // Waits until no other online request is running, at most 5 s, then claims the flag;
+            // this blocks the UI thread while waiting.
+            for (int waited = 0; cData.OnlineRequest && waited < 5000; waited += 50)
                 Thread.Sleep(50);
             cData.OnlineRequest = true;
             bool downOK = true;

@@ -789,10 +789,10 @@ namespace DormeVex.Forms
 			ButtonEnable = false;
 			Cursor.Current = Cursors.WaitCursor; 
 
-			// Waits in a busy loop on the UI thread until no other online request is running, then
-			// claims the flag. The flag is cleared only at the end of this method, so an exception
-			// in between leaves it set.
-			while (cData.OnlineRequest)
+			// Waits in a busy loop on the UI thread until no other online request is running, at most
+			// 5 s, then claims the flag. The flag is cleared only at the end of this method, so an
+			// exception in between leaves it set; the next download takes it over after the 5 s.
+			for (int waited = 0; cData.OnlineRequest && waited < 5000; waited += 50)
 			{
 				Thread.Sleep(50);
 			}

@@ -68,8 +68,13 @@ namespace DormeVex.Tests
             SetValue("C1.02", "777");
             app.UiAnswering(() => Call("MI_Upload_Click"));
             app.Ui(() => Assert.Equal("100", Value("C1.02")));
-            // one value edited and downloaded in the parameter editor, as the user does
-            app.EditRow("C1.02", f => { Field<TextBox>(f, "tBValue").Text = "321"; Field<Button>(f, "btnDownload").PerformClick(); Field<Button>(f, "btnOk").PerformClick(); });
+            // one value edited and downloaded in the parameter editor, as the user does, while a request
+            // that ended in an exception has left the online flag set: the download waits 5 s, not for ever
+            app.Ui(() => Data.OnlineRequest = true);
+            var edit = System.Threading.Tasks.Task.Run(() =>
+                app.EditRow("C1.02", f => { Field<TextBox>(f, "tBValue").Text = "321"; Field<Button>(f, "btnDownload").PerformClick(); Field<Button>(f, "btnOk").PerformClick(); }));
+            Assert.True(edit.Wait(30000), "the editor's download hangs on the online flag");
+            app.Ui(() => Assert.False(Data.OnlineRequest));
             SetValue("C1.02", "999");
             SetValue("C1.03", "12.5");
             app.UiAnswering(() => Call("MI_Download_Click"), Press(DialogResult.Yes));
