@@ -24,17 +24,21 @@ namespace DormeVex.Tests
             return Path.Combine(line.Split(':')[5], "PDF");
         }
 
+        private static string[] Pdfs()
+        {
+            return Directory.Exists(PdfDir()) ? Directory.GetFiles(PdfDir(), "*.pdf") : new string[0];
+        }
+
         // Runs print and returns the text of the PDF that it writes.
         private static string Printed(Action print)
         {
-            string dir = PdfDir();
-            string[] before = Directory.Exists(dir) ? Directory.GetFiles(dir, "*.pdf") : new string[0];
+            string[] before = Pdfs();
             print();
             string pdf = null;
             for (int i = 0; i < 60 && pdf == null; i++)
             {
                 Thread.Sleep(500);
-                if (Directory.Exists(dir)) pdf = Directory.GetFiles(dir, "*.pdf").Except(before).FirstOrDefault();
+                pdf = Pdfs().Except(before).FirstOrDefault();
             }
             Assert.NotNull(pdf);
             Thread.Sleep(1000);
@@ -66,15 +70,17 @@ namespace DormeVex.Tests
 
         // The oscilloscope's File -> Print copies its window from the screen; here the window reaches
         // past the screen's lower edge, as it does where the program puts it after a few dialogs.
+        // Mono's print preview prints its pages when it is first painted: it is closed once they are printed.
         [Fact]
         public void OscilloscopePrintWritesTheDeviceLineWhenTheWindowReachesPastTheScreen()
         {
             PlotterForm pf = app.Data.dlgPlotterForm;
             app.Ui(() => { pf.Show(); pf.Location = new Point(154, Screen.FromControl(pf).Bounds.Bottom - pf.Height / 2); });
+            int printed = Pdfs().Length;
             try
             {
                 string text = Printed(() => app.UiAnswering(() => AppFixture.Call(pf, "MI_Print_Click", null, EventArgs.Empty),
-                    f => f.AcceptButton.PerformClick(), AppFixture.Press(DialogResult.Cancel)));
+                    f => f.AcceptButton.PerformClick(), f => { app.Until(() => Pdfs().Length > printed, 30000); f.DialogResult = DialogResult.Cancel; }));
                 Assert.Contains(app.Data.Type + " V " + app.Data.Version, text);
             }
             finally { app.Ui(() => pf.Hide()); }
